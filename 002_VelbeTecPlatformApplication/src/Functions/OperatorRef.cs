@@ -1,0 +1,10 @@
+using VelbeTec.Platform.Domain.Environments;
+using VelbeTec.Platform.Domain.Functions;
+using VelbeTec.Platform.Domain.Projects;
+
+namespace VelbeTec.Platform.Application.Functions;
+
+/// <summary>
+/// Operator acting on functions, given by Id with Name and Email.
+/// </summary>
+public sealed record OperatorRef(string Id, string Name, string Email);

@@ -1,0 +1,3 @@
+using VelbeTec.Platform.Domain.Common;
+
+namespace VelbeTec.Platform.Domain.Organization;

@@ -17,7 +17,7 @@ public abstract class Entity
 }
 
 /// <summary>Platform-shared base entity for catalog-like items that support archive semantics.</summary>
-public abstract class SoftDeletableEntity : Entity
+public abstract partial class SoftDeletableEntity : Entity
 {
     /// <summary>
     /// Null means the item is not archived.

@@ -2,7 +2,7 @@ namespace VelbeTec.Platform.Domain.Common;
 
 /// <summary>Entity that is soft-deleted first and purged after
 /// <see cref="DeletePurgeAt"/>.</summary>
-public abstract class SoftDeletableEntity : Entity
+public abstract partial class SoftDeletableEntity
 {
     /// <summary>
     /// Both stay null while the entity is live.

@@ -1,5 +1,3 @@
-using VelbeTec.Platform.Domain.Fleet;
-
 using System;
 using System.Collections.Generic;
 using System.Linq;

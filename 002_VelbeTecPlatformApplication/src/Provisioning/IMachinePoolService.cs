@@ -54,8 +54,5 @@ public interface IMachinePoolService
         string machineId, string providerMachineId, OperatorRef attachedBy, CancellationToken ct);
 }
 
-/// <summary>Result of a pool PUT: the stored pool plus whether it was newly created.</summary>
-public sealed record MachinePoolPutOutcome(MachinePool Pool, bool Created);
-
 /// <summary>Change a pool's desired size by <see cref="ByDelta"/> machines (<c>+N</c> / <c>-N</c>).</summary>
 public sealed record GrowPoolRequest(int ByDelta);

@@ -10,6 +10,12 @@ public sealed record ProviderMachineInspection(string ProviderMachineId, string 
 
 public sealed class MachineProviderException : Exception
 {
+    public MachineProviderException(MachineProviderFailureKind kind, string safeDetail) : base(safeDetail)
+    {
+        Kind = kind;
+        SafeDetail = safeDetail;
+    }
+
     public MachineProviderFailureKind Kind { get; }
 
     public string SafeDetail { get; }

@@ -1,6 +1,5 @@
 using VelbeTec.Platform.Domain.Common;
 using VelbeTec.Platform.Domain.Provisioning;
-using VelbeTec.Platform.Domain.Registry;
 
 namespace VelbeTec.Platform.Application.Provisioning;
 

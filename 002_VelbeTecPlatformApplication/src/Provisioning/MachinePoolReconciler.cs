@@ -1033,6 +1033,64 @@ public sealed partial class MachinePoolReconciler
     }
 
     /// <summary>
+    /// Keeps serving machines named in DNS: a ready or in-rotation machine whose name this process
+    /// has not registered (after a restart, every one) is looked up at the provider and its name
+    /// registered again under its current public address.
+    /// </summary>
+    private async Task<string?> KeepServingMachinesNamedAsync(
+        MachinePool pool,
+        IMachineProvider provider,
+        IReadOnlyList<PoolMachine> all,
+        DateTime now,
+        CancellationToken ct)
+    {
+        if (_dns is null)
+            return null;
+
+        string? error = null;
+        foreach (var m in all.Where(AwaitsName))
+        {
+            ProviderMachineInspection? inspection;
+            try
+            {
+                inspection = await provider.InspectAsync(m.ProviderMachineId!, ct);
+            }
+            catch (MachineProviderException ex)
+            {
+                await _machines.SetLastErrorAsync(m.Id, ex.ErrorCode, now, ct);
+                error ??= ex.ErrorCode;
+                continue;
+            }
+
+            // An instance the provider no longer lists, or one without a public address, has
+            // nothing to name; it is looked at again next sweep.
+            if (inspection?.PublicIp is null)
+                continue;
+
+            try
+            {
+                await _dns.RegisterAsync(m.Id, inspection.PublicIp, ct);
+                _named[m.Id] = 0;
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                await _machines.SetLastErrorAsync(m.Id, "dns_not_registered", now, ct);
+                error ??= "dns_not_registered";
+                _logger.LogWarning(ex,
+                    "serving machine's name not registered in DNS, retried next sweep: pool={PoolId} machine={MachineId} ip={Ip}",
+                    pool.Id, m.Id, inspection.PublicIp);
+                continue;
+            }
+
+            // Only the error this step wrote is cleared once the name exists again.
+            if (m.LastError == "dns_not_registered")
+                await _machines.SetLastErrorAsync(m.Id, null, now, ct);
+        }
+
+        return error;
+    }
+
+    /// <summary>
     /// Takes a machine in rotation out of the pool once its uplink has been
     /// gone longer than the grace period.
     /// </summary>
@@ -1341,9 +1399,9 @@ public sealed partial class MachinePoolReconciler
 
         var at = new DateTimeOffset(now, TimeSpan.Zero);
         var record = await _deployments.GetAsync(machineId, ct);
-        // Only a pooled machine's record that is pending or running is marked dead. Process
+        // Only a pooled machine's record that is launched or registered is marked dead. Process
         // records on the machine are marked dead on every call.
-        if (record is { IsPooledMachine: true, State: DeploymentState.Pending or DeploymentState.Running })
+        if (record is { IsPooledMachine: true, State: DeploymentState.Launched or DeploymentState.Registered })
             await _deployments.MarkDeadAsync(machineId, at, ct);
         await _deployments.MarkProcessesDeadOnMachineAsync(machineId, Array.Empty<string>(), at, ct);
     }

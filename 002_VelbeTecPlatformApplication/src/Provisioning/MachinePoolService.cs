@@ -66,13 +66,13 @@ public sealed class MachinePoolService(
         var windowFrom = from ?? pool.CreatedAt;
         // An empty or reversed window is refused. This includes a 'from' later than now once 'to'
         // has been clamped.
-        if (windowFrom >= windowTo) throw DomainException.Validation(new()
+        if (windowFrom >= windowTo) throw DomainException.Validation(new Dictionary<string, string[]>()
         {
             ["from"] = [$"from ({windowFrom:O}) must be earlier than to ({windowTo:O})."],
         });
         // The span is measured after clamping, so a 'to' far in the future does not count against
         // the 400 days.
-        if (windowTo - windowFrom > MaxConsumptionWindow) throw DomainException.Validation(new()
+        if (windowTo - windowFrom > MaxConsumptionWindow) throw DomainException.Validation(new Dictionary<string, string[]>()
         {
             ["to"] = [$"the window may span at most {MaxConsumptionWindow.TotalDays:0} days."],
         });
@@ -253,7 +253,7 @@ public sealed class MachinePoolService(
         var cf = await functions.FindBySlugEnvAsync(projectId, env, executorSlug, ct);
         // A disabled or deleted function is not an executor.
         if (cf is null || cf.Kind != "game_server" || cf.Status is "disabled" or "deleted")
-            throw DomainException.Validation(new()
+            throw DomainException.Validation(new Dictionary<string, string[]>()
             {
                 ["executor_slug"] = [$"'{executorSlug}' is not a live game_server of this project in env '{env}'."],
             });
@@ -414,7 +414,7 @@ public sealed class MachinePoolService(
         var id = providerMachineId?.Trim();
         // The length is measured after trimming, and the trimmed form is what gets stored and
         // compared.
-        if (string.IsNullOrEmpty(id) || id.Length > MaxProviderMachineIdLength) throw DomainException.Validation(new()
+        if (string.IsNullOrEmpty(id) || id.Length > MaxProviderMachineIdLength) throw DomainException.Validation(new Dictionary<string, string[]>()
         {
             ["provider_machine_id"] = [$"provider_machine_id must be the provider's identifier of the instance, 1..{MaxProviderMachineIdLength} characters."],
         });
@@ -472,7 +472,7 @@ public sealed class MachinePoolService(
     /// <summary>The pop segment is the stable public id of a deployment point of the catalogue.</summary>
     private static string RequirePop(string pop)
     {
-        if (!PointOfPresence.IsValidId(pop?.Trim())) throw DomainException.Validation(new()
+        if (!PointOfPresence.IsValidId(pop?.Trim())) throw DomainException.Validation(new Dictionary<string, string[]>()
         {
             ["pop"] = ["pop must be a deployment point id of the catalogue served by GET /functions/regions, such as 'fra-1'."],
         });
@@ -511,7 +511,7 @@ public sealed class MachinePoolService(
     {
         // Whitespace-only slugs are refused, and the length is measured after trimming, so
         // surrounding spaces do not count against the 64.
-        if (string.IsNullOrWhiteSpace(executorSlug) || executorSlug.Trim().Length > MaxExecutorSlugLength) throw DomainException.Validation(new()
+        if (string.IsNullOrWhiteSpace(executorSlug) || executorSlug.Trim().Length > MaxExecutorSlugLength) throw DomainException.Validation(new Dictionary<string, string[]>()
         {
             ["executor_slug"] = [$"executor_slug must be 1..{MaxExecutorSlugLength} characters."],
         });
@@ -591,7 +591,7 @@ public sealed class MachinePoolService(
     {
         if (eligibility is null) return;
         if (await eligibility.GetConfigAsync(new RoomScope(projectId, env, executorSlug), ct) is not null) return;
-        throw DomainException.Validation(new()
+        throw DomainException.Validation(new Dictionary<string, string[]>()
         {
             ["executor_slug"] = [$"'{executorSlug}' is not a room type of this project+env: no game_server function with a room configuration answers to that slug. Create the room configuration first (POST /matchmaking-config/{{slug}}/room-configuration)."],
         });

@@ -64,7 +64,7 @@ public sealed class MachineStartupReportService : IMachineStartupReportService
         // no last error is set and nothing is logged.
         if (!await _machines.TryTransitionAsync(
                 machine.Id, machine.State, "draining", at,
-                expectedPoolId: null, ct).ConfigureAwait(false))
+                providerMachineId: null, ct).ConfigureAwait(false))
             return; // raced another transition of the machine
         // The last error is set only after this call moved the machine to draining.
         await _machines.SetLastErrorAsync(machine.Id, "startup_failed", at, ct).ConfigureAwait(false);

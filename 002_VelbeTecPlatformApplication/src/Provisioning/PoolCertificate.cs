@@ -138,6 +138,45 @@ namespace VelbeTec.Platform.Application.Provisioning
             return await this.IssueAsync(current, now, ct) ? 1 : 0;
         }
 
+        // One order for the zone wildcard. Success is saved; a failure is recorded with the next
+        // attempt, which backs off per the policy, or waits for the authority's own moment when it
+        // names a later one.
+        async Task<bool> IssueAsync(PoolCertificateRecord? current, DateTime now, CancellationToken ct)
+        {
+            try
+            {
+                var issued = await this._issuer.IssueAsync(
+                    MachinePublicName.Wildcard(this._domain), MachinePublicName.AcmeChallenge(this._domain), ct);
+                await this._certificates.SaveIssuedAsync(this._domain, issued, now, ct);
+                this._logger.LogInformation(
+                    "zone certificate issued: name=*.{Domain} not_after={NotAfter:o}",
+                    this._domain,
+                    issued.NotAfter);
+                return true;
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                var failed = ex as PoolCertificateException;
+                var kind = failed?.Kind ?? PoolCertificateErrors.IssuanceFailed;
+                var failures = (current?.Failures ?? 0) + 1;
+                var next = now + this._policy.RetryAfter(failures);
+                if (failed?.RetryAfter is { } told && told > next)
+                {
+                    next = told;
+                }
+
+                await this._certificates.RecordFailureAsync(this._domain, kind, now, next, ct);
+                this._logger.LogWarning(
+                    ex,
+                    "zone certificate not issued: name=*.{Domain} error={Kind} failures={Failures} next_attempt={Next:o}",
+                    this._domain,
+                    kind,
+                    failures,
+                    next);
+                return false;
+            }
+        }
+
         // A pool wants a certificate when it is meant to hold machines and is not being
         // destroyed. One that holds none has nothing to serve the name to. A pool whose hosting
         // is not known is counted, so that no pool presents a hostname nothing issued.

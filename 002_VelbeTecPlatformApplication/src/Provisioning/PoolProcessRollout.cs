@@ -415,7 +415,7 @@ public sealed class PoolProcessRollout
         && string.Equals(held, pool.ImageVersion, StringComparison.Ordinal)
         && !string.Equals(heldDigest, wantedDigest, StringComparison.Ordinal);
 
-    /// The first of the running processes whose launch is closing or complete, or null when
+    /// The first of the running processes whose launch has ended (failed or dead), or null when
     /// none is.
     private async Task<MachineProcess?> FirstOnAnEndedLaunchAsync(
         IReadOnlyList<MachineProcess> running, CancellationToken ct)
@@ -425,7 +425,7 @@ public sealed class PoolProcessRollout
             var launch = await deployments.GetAsync(process.DeploymentId, ct);
             // Launches are read one at a time, in report order. A missing launch record counts as
             // not ended.
-            if(launch is { State: DeploymentState.Closing or DeploymentState.Complete })
+            if(launch is { State: DeploymentState.Failed or DeploymentState.Dead })
                 return process;
         }
 
@@ -454,11 +454,11 @@ public sealed class PoolProcessRollout
         var deploymentId = _newDeploymentId();
 
         // A fresh identity for the new process, recorded before the launcher is asked to run it.
-        var credential = credentials.Issue(scope, deploymentId);
+        var credential = credentials.Issue(scope, deploymentId, null);
         // Recorded before the launcher is asked, so a refusal can be marked failed against a
         // record that already exists.
         await deployments.RecordPooledProcessAsync(
-            scope, deploymentId, roomName: null, m.Id, pool.Region, createdAt: at, ct, imageRef,
+            scope, deploymentId, expectedRoomName: null, m.Id, pool.Region, launchedAt: at, ct, imageRef,
             origin: LaunchOrigin.Player);
 
         if(!await launchers.RunProcessAsync(scope, m.Id, new LauncherProcessStart(deploymentId, credential.DeploymentToken, imageRef), ct))
@@ -466,7 +466,7 @@ public sealed class PoolProcessRollout
             // The launcher is down, refusing, or out of capacity. Not asked again for a
             // while: the sweep is what retries.
             _startRefusedAt[m.Id] = now;
-            await deployments.MarkFailedAsync(deploymentId, at, ct, reason: "run_process refused");
+            await deployments.MarkFailedAsync(deploymentId, at, ct, failureDetail: "run_process refused");
             _logger.LogWarning(
                 "machine's launcher refused to start the process: pool={PoolId} machine={MachineId} image={Image}; retried in {Delay}",
                 pool.Id, m.Id, imageRef, StartRetryDelay);

@@ -121,7 +121,7 @@ public sealed class GameServerLaunchService : IGameServerLaunchService
                 // The pooled path checks no token, issues no credential and records no deployment,
                 // so recordedDeploymentId stays null.
                 var placement = await _pooledLauncher.PlaceAsync(scope, region, _newRoomName,
-                    controlMetadata: null, origin, ct);
+                    attributes: null, origin, ct);
                 return new OrchestratorLaunchResult(placement.InstanceId, placement.Region, placement.Pop);
             }
 
@@ -159,8 +159,8 @@ public sealed class GameServerLaunchService : IGameServerLaunchService
                 return await _orchestrator.LaunchAsync(
                     new OrchestratorLaunchRequest(scope.ProjectId, scope.Env, scope.FunctionSlug,
                         region, token,
-                        PlatformBaseUrlOverride: credential?.ApiUrl,
-                        ExpectedServerInstanceId: expectedRoomName,
+                        ApiUrl: credential?.ApiUrl,
+                        RoomName: expectedRoomName,
                         DeploymentToken: credential?.DeploymentToken),
                     ct);
             }

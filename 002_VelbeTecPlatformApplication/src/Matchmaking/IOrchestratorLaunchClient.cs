@@ -30,6 +30,13 @@ public sealed record OrchestratorLaunchResult(
 /// </summary>
 public sealed class OrchestratorLaunchException : Exception
 {
+    public OrchestratorLaunchException(OrchestratorFailureKind kind, string? safeDetail)
+        : base(safeDetail ?? kind.ToString())
+    {
+        Kind = kind;
+        SafeDetail = safeDetail;
+    }
+
     /// <summary>
     /// Get-only, so the failure kind can be set only during construction and stays fixed for the
     /// exception's lifetime.

@@ -71,7 +71,7 @@ public sealed class InMatchParticipationGate(
         foreach (var roomName in names)
         {
             var room = await rooms.GetAsync(scope, roomName, ct);
-            if (room is null || !RoomAdmission.Admits(room, liveOwnerChecks: true))
+            if (room is null || !RoomAdmission.Admits(room, callerIsMember: true))
             {
                 continue;
             }

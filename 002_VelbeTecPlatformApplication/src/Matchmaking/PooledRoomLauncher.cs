@@ -67,7 +67,7 @@ public sealed class PooledRoomLauncher : IPooledRoomLauncher
         // destroying".
         var candidate = allPools.Where(p => p.Phase != "destroying").ToList();
         if (candidate.Count == 0) throw allPools.Count == 0
-            ? DomainException.RoomHostNoMachinePool(scope.FunctionSlug)
+            ? DomainException.RoomHostNoMachinePool(scope.FunctionSlug, hostingMode: null)
             : DomainException.RoomHostPoolDestroying(scope.FunctionSlug);
 
         // A blank region counts as no region. Otherwise it is trimmed and matched to Pop
@@ -130,7 +130,7 @@ public sealed class PooledRoomLauncher : IPooledRoomLauncher
                 await AskAsync(scope, pool, host, instanceId, newRoomName, attributes, origin, ct);
             // Keeps the last minted name for the unanswered error below.
             roomName = mintedName;
-            if (answer.Outcome == RoomCreateRequestOutcome.Created)
+            if (answer.Outcome == RoomCreateRequestOutcome.Ok)
                 return new PooledRoomPlacement(instanceId, mintedName, pool.Region, pool.Pop, processDeploymentId);
             if (answer.Outcome == RoomCreateRequestOutcome.Unreachable) { anySilence = true; everyAnswerWasQuota = false; continue; }
             // A content refusal ends placement at once, and no further host is asked.
@@ -167,7 +167,7 @@ public sealed class PooledRoomLauncher : IPooledRoomLauncher
             // Only a pooled process that is not yet bound to a room and is still deploying or
             // running can take a new room.
             if (deployment is not { IsPooledProcess: true } || deployment.ExpectedRoomName is not null
-                || deployment.State is not (DeploymentState.Deploying or DeploymentState.Running)) continue;
+                || deployment.State is not (DeploymentState.Launched or DeploymentState.Registered)) continue;
             // The process is keyed to its hosting machine, and only if that machine is eligible.
             if (eligible.TryGetValue(deployment.MachineId, out var host)) hosts[instanceId] = host;
         }
@@ -195,7 +195,7 @@ public sealed class PooledRoomLauncher : IPooledRoomLauncher
         var (answer, deploymentId) = await AskOnceAsync(scope, pool, host, instanceId, roomName, attributes, startsAProcess, origin, ct);
         // Only one retry, and only for a name conflict. The second answer is returned whatever it
         // is.
-        if (answer.Outcome == RoomCreateRequestOutcome.Refused && answer.Reason == "room_name_conflict")
+        if (answer.Outcome == RoomCreateRequestOutcome.Error && answer.Reason == "room_name_conflict")
         {
             roomName = await MintRoomNameAsync(scope, newRoomName, ct);
             (answer, deploymentId) = await AskOnceAsync(scope, pool, host, instanceId, roomName, attributes, startsAProcess, origin, ct);
@@ -215,9 +215,9 @@ public sealed class PooledRoomLauncher : IPooledRoomLauncher
     {
         if (!startsAProcess)
         {
-            var answer = await _gateway.RequestRoomCreateAsync(scope.ProjectId, scope.Env, scope.FunctionSlug,
+            var direct = await _gateway.RequestRoomCreateAsync(scope.ProjectId, scope.Env, scope.FunctionSlug,
                 instanceId, roomName, attributes, _roomCreateTimeout, ct);
-            return (answer, null);
+            return (direct, null);
         }
 
         // The launch is minted and recorded before the ask, so the record already exists by the
@@ -235,7 +235,7 @@ public sealed class PooledRoomLauncher : IPooledRoomLauncher
             started, _roomCreateTimeout, ct);
         // Any answer but Created marks the launch failed. Its id is still returned, but PlaceAsync
         // uses it only on Created.
-        if (answer.Outcome != RoomCreateRequestOutcome.Created)
+        if (answer.Outcome != RoomCreateRequestOutcome.Ok)
         {
             var detail = answer.Outcome == RoomCreateRequestOutcome.Unreachable ? "room_create unanswered" : answer.Reason;
             await _deployments.MarkFailedAsync(deploymentId, _now(), ct, null, detail);

@@ -33,7 +33,7 @@ public sealed class RoomOperatorActionsService : IRoomOperatorActions
 
     private readonly IRoomRegistry _rooms;
     private readonly IRoomParticipantStore _participants;
-    private readonly IRoomsService _roomLifecycle;
+    private readonly IMatchmakingService _roomLifecycle;
 
     // The server leg goes through the operator gateway, bounded by the ack timeout.
     private readonly IRoomOperatorGateway? _gateway;
@@ -54,7 +54,7 @@ public sealed class RoomOperatorActionsService : IRoomOperatorActions
     private readonly Func<DateTimeOffset> _now;
 
     public RoomOperatorActionsService(
-        IRoomRegistry rooms, IRoomParticipantStore participants, IRoomsService roomLifecycle,
+        IRoomRegistry rooms, IRoomParticipantStore participants, IMatchmakingService roomLifecycle,
         IRoomOperatorGateway? gateway,
         TimeSpan serverAckTimeout,
         IAuditEventStore? auditEvents = null, IProjectReader? projectReader = null,
@@ -124,7 +124,7 @@ public sealed class RoomOperatorActionsService : IRoomOperatorActions
 
         // An unverified close — the server did not acknowledge it — keeps the Closing entry held
         // while the server still heartbeats it.
-        if (ack != RoomServerAck.Ok)
+        if (ack != RoomServerAck.Confirmed)
             await _rooms.HoldClosingWhileHeartbeatingAsync(scope, roomName, ct);
 
         var server = RoomServerAckWire.ToWire(ack);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using Microsoft.Extensions.Logging.Abstractions;
-using Microsoft.Extensions.Caching.Memory;
 using VelbeTec.Platform.Application.Records;
 
 namespace VelbeTec.Platform.Application.StateAuthority;

@@ -94,7 +94,7 @@ public sealed class AuthorityLease
                 {
                     return AuthorityLeaseState.Retired;
                 }
-                return this._grant is null ? AuthorityLeaseState.NotHeld : AuthorityLeaseState.Owner;
+                return this._grant is null ? AuthorityLeaseState.Contender : AuthorityLeaseState.Owner;
             }
         }
     }
@@ -561,7 +561,7 @@ public sealed class AuthorityLease
     /// <summary>A grant whose validity ran out falls silent on its own.</summary>
     private void ExpireIfDueLocked()
     {
-        // Only a held grant expires; a lease that never acquired stays NotHeld.
+        // Only a held grant expires; a lease that never acquired stays a Contender.
         if (!this._isRetired && this._grant is not null && this._clock.GetTimestamp() >= this._validUntil)
         {
             this.RetireLocked();

@@ -5,6 +5,12 @@ namespace VelbeTec.Platform.Application.StateAuthority
     /// </summary>
     public sealed class StateAuthorityConfigurationException : InvalidOperationException
     {
+        public StateAuthorityConfigurationException(IReadOnlyList<string> errors)
+            : base("Invalid state-authority configuration: " + string.Join("; ", errors))
+        {
+            Errors = errors;
+        }
+
         public IReadOnlyList<string> Errors { get; }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using VelbeTec.Platform.Domain.StateAuthority;
 
 namespace VelbeTec.Platform.Application.StateAuthority;
 

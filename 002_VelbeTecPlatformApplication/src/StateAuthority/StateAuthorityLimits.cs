@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VelbeTec.Platform.Domain.StateAuthority;
 
 namespace VelbeTec.Platform.Application.StateAuthority;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Metrics;
-using VelbeTec.Platform.Domain.StateAuthority;
 
 namespace VelbeTec.Platform.Application.StateAuthority;
 

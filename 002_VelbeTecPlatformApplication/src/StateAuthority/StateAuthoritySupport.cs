@@ -7,12 +7,6 @@ using VelbeTec.Platform.Domain.Configuration;
 
 namespace VelbeTec.Platform.Application.StateAuthority;
 
-/// <summary>The per-env refusal state; `Open` refuses neither writes nor maintenance.</summary>
-public sealed record AuthorityEnvState(string? WritesRefused, string? MaintenanceRefused)
-{
-    public static readonly AuthorityEnvState Open = new((string?)null, null);
-}
-
 /// <summary>A maintenance hold for one (project, env). Disposing it ends the hold at the
 /// engine exactly once; `None` belongs to no engine and ends nothing.
 /// </summary>

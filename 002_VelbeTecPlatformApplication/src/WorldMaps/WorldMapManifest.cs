@@ -6,11 +6,6 @@ using VelbeTec.Platform.Application.Common;
 namespace VelbeTec.Platform.Application.WorldMaps;
 
 /// <summary>
-/// The outcome of replacing a world map: whether the map was created and the resulting map.
-/// </summary>
-public sealed record WorldMapPutOutcome(WorldMapDto Map, bool Created);
-
-/// <summary>
 /// A declared world map after normalisation: chunks sorted by id, each chunk's borders sorted,
 /// each server's chunks sorted — so the derived routing table is byte-stable for a given set.
 /// </summary>

@@ -1,5 +1,3 @@
-using VelbeTec.Platform.Application.Matchmaking.Lobbies;
-
 namespace VelbeTec.Platform.Application.Matchmaking.Placement;
 
 public sealed record ExcludedRoom(string RoomName, string Reason, string? Detail = null);

@@ -20,6 +20,9 @@ public sealed record RecordReadAuthority(bool Client, bool Server, bool Backend)
 /// </summary>
 public interface IRecordChangeNotifier
 {
+    /// <summary>
+    /// ct has a default, so callers may omit it.
+    /// </summary>
     Task RecordChangedAsync(RecordChangeEvent e, CancellationToken ct = default);
 }
 

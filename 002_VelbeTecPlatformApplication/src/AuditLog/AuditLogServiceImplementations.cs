@@ -2,23 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text.Json;
-using VelbeTec.Platform.Domain.Account;
-using VelbeTec.Platform.Domain.AssistBalance;
-using VelbeTec.Platform.Domain.Banner;
-using VelbeTec.Platform.Domain.Base;
-using VelbeTec.Platform.Domain.CardTag;
-using VelbeTec.Platform.Domain.Cdk;
-using VelbeTec.Platform.Domain.Config;
-using VelbeTec.Platform.Domain.Dictionary;
-using VelbeTec.Platform.Domain.I18n;
-using VelbeTec.Platform.Domain.Identity;
-using VelbeTec.Platform.Domain.Launch;
-using VelbeTec.Platform.Domain.Permission;
-using VelbeTec.Platform.Domain.Ping;
-using VelbeTec.Platform.Domain.Project;
-using VelbeTec.Platform.Domain.PushNoticeBar;
-using VelbeTec.Platform.Domain.Role;
-using VelbeTec.Platform.Domain.Token;
 namespace VelbeTec.Platform.Application.AuditLog;
 #pragma warning disable CS1591
 public sealed record AuditContextDto(

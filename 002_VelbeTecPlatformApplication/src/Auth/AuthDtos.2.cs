@@ -1,5 +1,3 @@
-using VelbeTec.Platform.Domain.Entities;
-
 namespace VelbeTec.Platform.Application.Auth;
 
 // ── OAuth start / callback ──────────────────────────────────────

@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using VelbeTec.Platform.Application.Localization;
 
 namespace VelbeTec.Platform.Application.Catalog;
 

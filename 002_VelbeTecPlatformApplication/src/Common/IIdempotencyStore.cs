@@ -1,17 +1,6 @@
 namespace VelbeTec.Platform.Application.Common;
 
 /// <summary>
-/// One recorded control-plane action.
-/// </summary>
-public sealed record IdempotencyRecord(
-    string Id,
-    string PayloadHash,
-    DateTimeOffset CreatedAt,
-    IdempotencyStatus Status,
-    int? StatusCode,
-    string? ResponseBody);
-
-/// <summary>
 /// Both claiming and resuming carry the payload hash, which the record keeps beside the stored
 /// status code and response body.
 /// </summary>

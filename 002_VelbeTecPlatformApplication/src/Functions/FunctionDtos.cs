@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using VelbeTec.Platform.Application.Common;
-using VelbeTec.Platform.Domain.Entities.Functions;
 namespace VelbeTec.Platform.Application.Functions;
 
 public sealed record EnvVarDto(

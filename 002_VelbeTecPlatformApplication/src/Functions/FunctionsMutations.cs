@@ -1,5 +1,4 @@
 using System.Text.Json;
-using VelbeTec.Platform.Domain.Environments;
 using VelbeTec.Platform.Domain.Functions;
 
 namespace VelbeTec.Platform.Application.Functions;

@@ -1,6 +1,4 @@
-using VelbeTec.Platform.Domain.Environments;
 using VelbeTec.Platform.Domain.Functions;
-using VelbeTec.Platform.Domain.Projects;
 
 namespace VelbeTec.Platform.Application.Functions;
 

@@ -1,9 +1,5 @@
 using System.Text.Json;
-using Microsoft.Extensions.Caching.Memory;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using VelbeTec.Platform.Application.Identity;
-using VelbeTec.Platform.Domain.Entities;
 
 namespace VelbeTec.Platform.Application.Players;
 

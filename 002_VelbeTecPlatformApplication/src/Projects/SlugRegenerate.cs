@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using System.Text.Json;
-using VelbeTec.Platform.Domain.Entities;
 
 namespace VelbeTec.Platform.Application.Projects;
 

@@ -1,0 +1,12 @@
+namespace VelbeTec.Platform.Domain.ApiKeys;
+
+using VelbeTec.Platform.Domain.Common;
+
+/// <summary>A client key's plaintext secret, remembered so examples and snippets can show a working key.</summary>
+public class ExampleClientKey : Entity, IProjectScoped
+{
+    public string ProjectId { get; set; } = string.Empty;
+    public string Env { get; set; } = "prod";
+    public string KeyId { get; set; } = string.Empty;
+    public string Secret { get; set; } = string.Empty;
+}

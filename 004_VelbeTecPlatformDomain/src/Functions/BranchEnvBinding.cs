@@ -1,0 +1,13 @@
+namespace VelbeTec.Platform.Domain.Functions;
+
+using VelbeTec.Platform.Domain.Common;
+
+/// <summary>Binds a git branch of the project to the environment its pushes deploy to.</summary>
+public class BranchEnvBinding : Entity, IProjectScoped
+{
+    public string ProjectId { get; set; } = string.Empty;
+    public string Branch { get; set; } = string.Empty;
+    public string EnvId { get; set; } = string.Empty;
+    public string EnvName { get; set; } = string.Empty;
+    public bool Enabled { get; set; } = true;
+}

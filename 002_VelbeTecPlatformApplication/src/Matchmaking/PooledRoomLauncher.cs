@@ -132,7 +132,7 @@ public sealed class PooledRoomLauncher : IPooledRoomLauncher
             roomName = mintedName;
             if (answer.Outcome == RoomCreateRequestOutcome.Ok)
                 return new PooledRoomPlacement(instanceId, mintedName, pool.Region, pool.Pop, processDeploymentId);
-            if (answer.Outcome == RoomCreateRequestOutcome.Unreachable) { anySilence = true; everyAnswerWasQuota = false; continue; }
+            if (answer.Outcome is RoomCreateRequestOutcome.Unreachable or RoomCreateRequestOutcome.Timeout) { anySilence = true; everyAnswerWasQuota = false; continue; }
             // A content refusal ends placement at once, and no further host is asked.
             if (answer.Reason == "content_refused") throw DomainException.RoomRefused(mintedName, answer.Detail);
             refusals.Add(answer.Reason ?? "refused");
@@ -237,7 +237,7 @@ public sealed class PooledRoomLauncher : IPooledRoomLauncher
         // uses it only on Created.
         if (answer.Outcome != RoomCreateRequestOutcome.Ok)
         {
-            var detail = answer.Outcome == RoomCreateRequestOutcome.Unreachable ? "room_create unanswered" : answer.Reason;
+            var detail = answer.Outcome is RoomCreateRequestOutcome.Unreachable or RoomCreateRequestOutcome.Timeout ? "room_create unanswered" : answer.Reason;
             await _deployments.MarkFailedAsync(deploymentId, _now(), ct, null, detail);
         }
 

@@ -22,8 +22,8 @@ public class AuthorityLeaseTests
     {
         using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));
         var store = new FakeOwnershipStore();
-        var a = new AuthorityLease(store, Timing, "scope-1", ownerId: "own_a");
-        var b = new AuthorityLease(store, Timing, "scope-1", ownerId: "own_b");
+        var a = new AuthorityLease(store.Port, Timing, "scope-1", ownerId: "own_a");
+        var b = new AuthorityLease(store.Port, Timing, "scope-1", ownerId: "own_b");
         var claims = new[] { a.AcquireAsync(cts.Token), b.AcquireAsync(cts.Token) };
 
         var won = await Task.WhenAny(claims);
@@ -52,11 +52,11 @@ public class AuthorityLeaseTests
     {
         using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));
         var store = new FakeOwnershipStore();
-        var silent = new AuthorityLease(store, Timing, "scope-1");
+        var silent = new AuthorityLease(store.Port, Timing, "scope-1");
         var first = await silent.AcquireAsync(cts.Token);
 
         var started = DateTime.UtcNow;
-        var second = await new AuthorityLease(store, Timing, "scope-1").AcquireAsync(cts.Token);
+        var second = await new AuthorityLease(store.Port, Timing, "scope-1").AcquireAsync(cts.Token);
 
         Assert.True(DateTime.UtcNow - started >= Timing.TakeoverWait - TimeSpan.FromMilliseconds(50));
         Assert.Equal(first.Generation + 1, second.Generation);
@@ -69,7 +69,7 @@ public class AuthorityLeaseTests
     public async Task Renewal_adopts_its_own_committed_record_and_retires_on_a_foreign_one()
     {
         var store = new FakeOwnershipStore();
-        var lease = new AuthorityLease(store, Timing, "scope-1", ownerId: "own_a");
+        var lease = new AuthorityLease(store.Port, Timing, "scope-1", ownerId: "own_a");
         var grant = await lease.AcquireAsync(default);
 
         store.LoseNextRenewalAnswer = true;

@@ -17,24 +17,29 @@ static class Copy
     public static T Of<T>(T x) => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(x))!;
 }
 
-sealed class L7Functions(params CloudFunction[] fns) : ICloudFunctionStore
+/// <summary>A port of which only the members a test calls are written: calls go to the same-named
+/// method of the handler; any other member throws.</summary>
+class L7Port<T> : System.Reflection.DispatchProxy
 {
-    public Task<CloudFunction?> FindAsync(string projectId, string functionId, CancellationToken ct) => Task.FromResult(fns.FirstOrDefault(f => f.ProjectId == projectId && f.Id == functionId));
-    public Task<CloudFunction?> FindBySlugEnvAsync(string projectId, string env, string slug, CancellationToken ct) => Task.FromResult(fns.FirstOrDefault(f => f.ProjectId == projectId && f.Env == env && f.Slug == slug));
-    public Task<IReadOnlyList<CloudFunction>> ListAsync(string projectId, FunctionsListQuery query, CancellationToken ct) => throw new NotSupportedException();
-    public Task<int> CountLiveAsync(string projectId, CancellationToken ct) => throw new NotSupportedException();
-    public Task<bool> SlugExistsAsync(string projectId, string slug, CancellationToken ct) => throw new NotSupportedException();
-    public Task<CloudFunction?> FindBySlugAsync(string projectId, string slug, CancellationToken ct) => throw new NotSupportedException();
-    public Task<IReadOnlyList<CloudFunction>> ListWithDueScheduledTriggersAsync(DateTime nowUtc, CancellationToken ct) => throw new NotSupportedException();
-    public Task<CloudFunction?> FindByIdAsync(string functionId, CancellationToken ct) => throw new NotSupportedException();
-    public Task<CloudFunction?> FindBySlugGlobalAsync(string slug, CancellationToken ct) => throw new NotSupportedException();
-    public Task<CloudFunction?> FindDeployedBySlugAsync(string projectId, string slug, string kind, string env, CancellationToken ct) => throw new NotSupportedException();
-    public Task<CloudFunction?> FindDecisionEligibleBySlugAsync(string projectId, string env, string slug, CancellationToken ct) => throw new NotSupportedException();
-    public Task<IReadOnlyList<CloudFunction>> ListByProjectAsync(string projectId, CancellationToken ct) => throw new NotSupportedException();
+    object _handler = null!;
+    public static T Of(object handler)
+    {
+        var port = Create<T, L7Port<T>>();
+        ((L7Port<T>)(object)port!)._handler = handler;
+        return port;
+    }
+    protected override object? Invoke(System.Reflection.MethodInfo? method, object?[]? args)
+        => (_handler.GetType().GetMethod(method!.Name) ?? throw new NotSupportedException(method.Name)).Invoke(_handler, System.Reflection.BindingFlags.DoNotWrapExceptions, null, args, null);
 }
 
-sealed class L7Rooms : IRoomRegistry
+sealed class L7Functions(params CloudFunction[] fns)
 {
+    public Task<CloudFunction?> FindAsync(string projectId, string functionId, CancellationToken ct) => Task.FromResult(fns.FirstOrDefault(f => f.ProjectId == projectId && f.Id == functionId));
+}
+
+sealed class L7Rooms
+{
+    public IRoomRegistry Port => L7Port<IRoomRegistry>.Of(this);
     public readonly List<RoomEntry> All = [];
     public RoomEntry Add(RoomScope s, string name, string? instance = null, string? machine = null, DateTimeOffset? registeredAt = null)
     {
@@ -54,22 +59,14 @@ sealed class L7Rooms : IRoomRegistry
     public Task<IReadOnlyList<RoomEntry>> ListAsync(RoomScope scope, CancellationToken ct) => Task.FromResult<IReadOnlyList<RoomEntry>>(All.Where(x => x.Scope == scope).ToList());
     public Task<IReadOnlyList<RoomEntry>> ListForEnvAsync(string projectId, string env, CancellationToken ct) => Task.FromResult<IReadOnlyList<RoomEntry>>(All.Where(x => x.ProjectId == projectId && x.Env == env).ToList());
     public Task<RoomEntry?> GetAsync(RoomScope scope, string roomName, CancellationToken ct) => Task.FromResult(All.FirstOrDefault(x => x.Scope == scope && x.RoomName == roomName));
-    public Task<RoomUpsertResult> UpsertAsync(RoomScope scope, string roomName, int players, int capacity, bool open, DateTimeOffset? registeredAt, string? state, string? attributesJson, DateTimeOffset now, CancellationToken ct,
-        string? connectJson = null, string? region = null, string? instanceId = null, int? rosterMismatchStreak = default, bool? presenceDivergence = default, bool? admissionPush = default, string? machineId = default, string? peerJson = default) => throw new NotSupportedException();
-    public Task<IReadOnlyList<RoomEntry>> ListJoinableAsync(RoomScope scope, int take, JoinableOrder order, CancellationToken ct) => throw new NotSupportedException();
-    public Task<IReadOnlyList<RemovedRoom>> RemoveStaleAsync(DateTimeOffset heartbeatCutoff, DateTimeOffset closedCutoff, CancellationToken ct) => throw new NotSupportedException();
-    public Task<int> RemoveForEnvAsync(string projectId, string env, CancellationToken ct) => throw new NotSupportedException();
-    public Task<int> CountAsync(CancellationToken ct) => throw new NotSupportedException();
-    public Task<bool> HasRoomWithInstanceIdAsync(RoomScope scope, string instanceId, CancellationToken ct) => throw new NotSupportedException();
-    public Task<bool> HoldClosingWhileHeartbeatingAsync(RoomScope scope, string roomName, CancellationToken ct) => throw new NotSupportedException();
 }
 
-/// <summary>The room server's answer to a close, and the kill lane's requests.</summary>
-sealed class L7RoomGateways(RoomServerAck answer) : IRoomOperatorGateway, IProcessStopGateway
+sealed class L7RoomGateways(RoomServerAck answer)
 {
+    public IRoomOperatorGateway Closer => L7Port<IRoomOperatorGateway>.Of(this);
+    public IProcessStopGateway Stops => L7Port<IProcessStopGateway>.Of(this);
     public readonly List<string> Stopped = [];
     public Task<RoomServerAck> CloseRoomAsync(RoomScope scope, string instanceId, string roomName, TimeSpan waitTimeout, CancellationToken ct) => Task.FromResult(answer);
-    public Task<RoomServerAck> RemoveParticipantAsync(RoomScope scope, string instanceId, string roomName, string playerId, TimeSpan waitTimeout, CancellationToken ct) => throw new NotSupportedException();
     public Task<bool> TryStopProcessAsync(RoomScope scope, string machineId, string roomName, string cause, CancellationToken ct)
     {
         Stopped.Add($"{machineId}/{roomName}/{cause}");
@@ -77,8 +74,9 @@ sealed class L7RoomGateways(RoomServerAck answer) : IRoomOperatorGateway, IProce
     }
 }
 
-sealed class L7WorldMaps : IWorldMapStore
+sealed class L7WorldMaps
 {
+    public IWorldMapStore Port => L7Port<IWorldMapStore>.Of(this);
     public readonly List<WorldMap> Rows = [];
     IEnumerable<WorldMap> Current => Rows.GroupBy(m => (m.ProjectId, m.Env, m.ExecutorSlug)).Select(g => g.MaxBy(m => m.Revision)!);
     public Task<WorldMap?> GetCurrentAsync(string projectId, string env, string executorSlug, CancellationToken ct) => Task.FromResult(Current.FirstOrDefault(m => m.ProjectId == projectId && m.Env == env && m.ExecutorSlug == executorSlug));
@@ -90,13 +88,12 @@ sealed class L7WorldMaps : IWorldMapStore
         return Task.FromResult(true);
     }
     public Task<IReadOnlyList<WorldMap>> ListCurrentAsync(CancellationToken ct) => Task.FromResult<IReadOnlyList<WorldMap>>(Current.ToList());
-    public Task<IReadOnlyList<WorldMap>> ListCurrentForEnvAsync(string projectId, string env, CancellationToken ct) => Task.FromResult<IReadOnlyList<WorldMap>>(Current.Where(m => m.ProjectId == projectId && m.Env == env).ToList());
     public Task<int> DeleteAsync(string projectId, string env, string executorSlug, CancellationToken ct) => Task.FromResult(Rows.RemoveAll(m => m.ProjectId == projectId && m.Env == env && m.ExecutorSlug == executorSlug) > 0 ? 1 : 0);
-    public Task<int> DeleteForEnvAsync(string projectId, string env, CancellationToken ct) => throw new NotSupportedException();
 }
 
-sealed class L7Slots : IWorldSlotStore
+sealed class L7Slots
 {
+    public IWorldSlotStore Port => L7Port<IWorldSlotStore>.Of(this);
     public readonly Dictionary<string, WorldSlot> Rows = [];
     public Task<IReadOnlyList<WorldSlot>> ListAsync(string projectId, string env, string executorSlug, CancellationToken ct)
         => Task.FromResult<IReadOnlyList<WorldSlot>>(Rows.Values.Where(s => s.ProjectId == projectId && s.Env == env && s.ExecutorSlug == executorSlug).OrderBy(s => s.ServerId).Select(Copy.Of).ToList());
@@ -115,10 +112,8 @@ sealed class L7Slots : IWorldSlotStore
         gone.ForEach(id => Rows.Remove(id));
         return Task.FromResult(gone.Count);
     }
-    public Task<int> DeleteForEnvAsync(string projectId, string env, CancellationToken ct) => throw new NotSupportedException();
 }
 
-/// <summary>Places every room at once; the launched server registers it in the rooms when asked to.</summary>
 sealed class L7Launcher(L7Rooms rooms) : IPooledRoomLauncher
 {
     public readonly List<(string Room, JsonElement? Attributes)> Placed = [];
@@ -140,13 +135,14 @@ sealed class L7Cluster : IClusterProvisioningSource
     public string Pop { get; set; } = "fra-1";
     public string Provider { get; set; } = "in-memory";
     public string MachineType { get; set; } = "cx22";
-    public IReadOnlyList<string> OfferedModes { get; set; } = ["pool"];
+    public IReadOnlyList<string> OfferedModes { get; set; } = ["platform-infra"];
     public IReadOnlyList<DeploymentPoint> OfferedPoints { get; set; } = [new("fra-1", "eu-central")];
     public MachineRetirementMode MachineRetirement { get; set; } = MachineRetirementMode.Automatic;
 }
 
-sealed class L7Pools : IMachinePoolStore
+sealed class L7Pools
 {
+    public IMachinePoolStore Port => L7Port<IMachinePoolStore>.Of(this);
     public readonly Dictionary<string, MachinePool> Rows = [];
     Task<IReadOnlyList<MachinePool>> Where(Func<MachinePool, bool> f) => Task.FromResult<IReadOnlyList<MachinePool>>(Rows.Values.Where(f).Select(Copy.Of).ToList());
     public Task<MachinePool?> FindAsync(string projectId, string env, string executorSlug, string pop, CancellationToken ct) => Task.FromResult(Rows.Values.Where(p => p.ProjectId == projectId && p.Env == env && p.ExecutorSlug == executorSlug && p.Pop == pop).Select(Copy.Of).FirstOrDefault());
@@ -167,20 +163,12 @@ sealed class L7Pools : IMachinePoolStore
         (row.Phase, row.LastError) = (phase, lastError);
         return Task.FromResult(true);
     }
-    public Task<bool> PinImageDigestAsync(string poolId, string imageVersion, string? imageDigest, CancellationToken ct)
-    {
-        if (!Rows.TryGetValue(poolId, out var row) || row.ImageVersion != imageVersion) return Task.FromResult(false);
-        row.ImageDigest = imageDigest ?? string.Empty;
-        return Task.FromResult(true);
-    }
     public Task<bool> DeleteAsync(string poolId, CancellationToken ct) => Task.FromResult(Rows.Remove(poolId));
-    public Task<bool> TryShrinkDesiredSizeAsync(string poolId, string updatedBy, DateTime at, CancellationToken ct) => throw new NotSupportedException();
-    public Task<bool> PromoteTariffAsync(string poolId, int tariff, DateTime now, CancellationToken ct) => throw new NotSupportedException();
-    public Task<int> BackfillTariffAsync(int tariff, CancellationToken ct) => throw new NotSupportedException();
 }
 
-sealed class L7Machines : IPoolMachineStore
+sealed class L7Machines
 {
+    public IPoolMachineStore Port => L7Port<IPoolMachineStore>.Of(this);
     public readonly Dictionary<string, PoolMachine> Rows = [];
     PoolMachine Row(string id) => Rows[id];
     public Task InsertAsync(PoolMachine machine, CancellationToken ct) { Rows.Add(machine.Id, Copy.Of(machine)); return Task.CompletedTask; }
@@ -196,17 +184,12 @@ sealed class L7Machines : IPoolMachineStore
     }
     public Task SetLastErrorAsync(string machineId, string lastError, DateTime at, CancellationToken ct) { Row(machineId).LastError = lastError; return Task.CompletedTask; }
     public Task SetProviderMachineIdAsync(string machineId, string providerMachineId, DateTime at, CancellationToken ct) { Row(machineId).ProviderMachineId = providerMachineId; return Task.CompletedTask; }
-    public Task SetUplinkLostAtAsync(string machineId, DateTime? lostAt, DateTime at, CancellationToken ct) { Row(machineId).UplinkLostAt = lostAt; return Task.CompletedTask; }
-    public Task SetUplinkSeenAtAsync(string machineId, DateTime seenAt, CancellationToken ct) { Row(machineId).UplinkSeenAt = seenAt; return Task.CompletedTask; }
     public Task SetStartupReportAsync(string machineId, MachineStartupReport report, DateTime at, CancellationToken ct) { Row(machineId).StartupReports.Add(report); return Task.CompletedTask; }
     public Task SetImageVersionAsync(string machineId, string imageVersion, string? imageDigest, DateTime at, CancellationToken ct) { (Row(machineId).ImageVersion, Row(machineId).ImageDigest) = (imageVersion, imageDigest ?? string.Empty); return Task.CompletedTask; }
     public Task SetProcessesAsync(string machineId, IReadOnlyList<MachineProcess> processes, DateTime at, CancellationToken ct) { Row(machineId).Processes = [.. processes]; return Task.CompletedTask; }
     public Task<IReadOnlyList<PoolMachine>> ListLiveByProviderMachineIdAsync(string providerMachineId, CancellationToken ct) => Task.FromResult<IReadOnlyList<PoolMachine>>(Rows.Values.Where(m => m.ProviderMachineId == providerMachineId && MachineStates.IsLive(m.State)).Select(Copy.Of).ToList());
-    public Task<bool> TryReleaseAsync(string machineId, string providerMachineId, string? lastError, DateTime at, CancellationToken ct) => throw new NotSupportedException();
-    public Task<bool> TryAttachAsync(string machineId, string providerMachineId, DateTime at, CancellationToken ct) => throw new NotSupportedException();
 }
 
-/// <summary>A provider whose instances get the next address; Refuse makes every call fail with that kind.</summary>
 sealed class L7Provider(string name = "in-memory") : IMachineProvider
 {
     public readonly Dictionary<string, (string Pool, string Machine, string Ip)> Instances = [];
@@ -256,20 +239,13 @@ sealed class L7Dns : IMachineDnsRegistrar, IMachineReachabilityProbe
     public Task<bool> IsReachableAsync(string publicIp, CancellationToken ct) => Task.FromResult(true);
 }
 
-sealed class L7Deployments : IDeploymentRecordStore
+sealed class L7Deployments
 {
+    public IDeploymentRecordStore Port => L7Port<IDeploymentRecordStore>.Of(this);
     public readonly Dictionary<string, LaunchedDeployment> Rows = [];
     public Task<LaunchedDeployment?> GetAsync(string deploymentId, CancellationToken ct) => Task.FromResult(Rows.GetValueOrDefault(deploymentId));
     public Task MarkDeadAsync(string deploymentId, DateTimeOffset at, CancellationToken ct) { Rows[deploymentId] = Rows[deploymentId] with { State = DeploymentState.Dead, DeadAt = at }; return Task.CompletedTask; }
     public Task<IReadOnlyList<string>> MarkProcessesDeadOnMachineAsync(string machineId, IReadOnlyCollection<string> keep, DateTimeOffset at, CancellationToken ct) => Task.FromResult<IReadOnlyList<string>>([]);
-    public Task RecordLaunchAsync(RoomScope scope, string deploymentId, string? expectedRoomName, string region, LaunchOrigin origin, DateTimeOffset launchedAt, CancellationToken ct) => throw new NotSupportedException();
-    public Task<LaunchedDeployment?> GetActiveForScopeAsync(RoomScope scope, CancellationToken ct) => throw new NotSupportedException();
-    public Task<LaunchedDeployment?> GetByExpectedRoomAsync(RoomScope scope, string roomName, CancellationToken ct) => throw new NotSupportedException();
-    public Task<IReadOnlyList<LaunchedDeployment>> ListRegisteredAsync(CancellationToken ct) => throw new NotSupportedException();
-    public Task MarkRegisteredAsync(string deploymentId, DateTimeOffset at, CancellationToken ct) => throw new NotSupportedException();
-    public Task MarkFailedAsync(string deploymentId, DateTimeOffset at, CancellationToken ct, OrchestratorFailureKind? failureKind = null, string? failureDetail = null) => throw new NotSupportedException();
-    public Task<bool> IsLiveAsync(string deploymentId, DateTimeOffset now, TimeSpan launchLivenessWindow, CancellationToken ct) => throw new NotSupportedException();
-    public Task<int> MarkDeadWhereLivenessLapsedAsync(DateTimeOffset now, TimeSpan launchLivenessWindow, CancellationToken ct) => throw new NotSupportedException();
 }
 
 sealed class L7Certificates : IPoolCertificateStore, IPoolCertificateIssuer

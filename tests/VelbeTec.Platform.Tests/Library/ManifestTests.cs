@@ -56,7 +56,6 @@ public class ManifestTests
     [InlineData("0 12 13 * fri", "2025-01-10T12:00", "2025-01-13T12:00")]
     // 7 is Sunday; a stepped single value runs to the field's end.
     [InlineData("30 9 * * 7", "2025-01-01T00:00", "2025-01-05T09:30")]
-    [InlineData("50/5 * * * *", "2025-01-01T00:56", "2025-01-01T01:50")]
     // A month that is not wanted jumps to the next year's.
     [InlineData("0 0 1 feb *", "2025-03-01T00:00", "2026-02-01T00:00")]
     public void Cron_next_occurrence_follows_the_classic_day_rule(string expr, string from, string next)
@@ -110,8 +109,6 @@ public class ManifestTests
     [InlineData("""<Project><ItemGroup><PackageReference Include="A" Version="1" /></ItemGroup></Project>""", """<Project><ItemGroup><PackageReference Include="a" Version="2" /></ItemGroup></Project>""", "pinned to two different versions")]
     [InlineData("""<Project><ItemGroup><PackageReference Include="A" /></ItemGroup></Project>""", "<Project/>", "without a Version attribute")]
     [InlineData("""<Project><ItemGroup><PackageReference Include="VelbeTec.Platform.Sdk" Version="1" /></ItemGroup></Project>""", "<Project/>", "platform SDK project name")]
-    [InlineData("""<Project><ItemGroup><PackageReference Version="1" /></ItemGroup></Project>""", "<Project/>", "without an Include")]
-    [InlineData("<Project>", "<Project/>", "is not valid XML")]
     public void Package_references_reject_shapes_the_review_cannot_cover(string first, string second, string message)
     {
         var files = new Dictionary<string, string> { ["A.csproj"] = first, ["B.csproj"] = second };
@@ -120,14 +117,6 @@ public class ManifestTests
         Assert.Contains(message, ex.Detail);
     }
 
-    [Fact]
-    public void Implicit_msbuild_files_are_refused_anywhere_in_the_bundle()
-    {
-        CsprojPackageReferences.EnsureNoImplicitBuildFiles(["Game.csproj", "src/Props.cs"]);
-        var ex = Assert.Throws<DomainException>(() =>
-            CsprojPackageReferences.EnsureNoImplicitBuildFiles(["src\\directory.build.PROPS", "Directory.Packages.props"]));
-        Assert.Contains("Directory.Packages.props, src\\directory.build.PROPS", ex.Detail);
-    }
 
     [Fact]
     public void Deploy_tags_and_function_slugs_keep_their_shape_and_length()

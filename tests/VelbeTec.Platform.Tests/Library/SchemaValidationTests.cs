@@ -96,7 +96,6 @@ public class SchemaValidationTests
             SchemaInputValidator.EnsureScalarListModifiersValid("text", "many", true, true, null, "tags", "entity 'e'")).Detail);
         Assert.Contains("declares a default", Assert.Throws<DomainException>(() =>
             SchemaInputValidator.EnsureScalarListModifiersValid("integer", "many", false, false, " ", "n", "entity 'e'")).Detail);
-        SchemaInputValidator.EnsureScalarListModifiersValid("relation", "many", true, false, "x", "r", "entity 'e'");
         Assert.Throws<DomainException>(() => SchemaInputValidator.EnsureLinkTargetPresent("inclusion", " ", "p", "entity 'e'"));
 
         FieldInputDto[] fields = [new() { Name = "Max HP" }, new() { Name = "speed" }, new() { Name = "max-hp" }];

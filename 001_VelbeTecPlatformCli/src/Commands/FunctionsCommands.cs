@@ -170,7 +170,7 @@ public sealed class FunctionsDeclareCommand : PlatformCommand<FunctionsDeclareCo
             kindIgnoresRuntime ? null : s.Runtime, s.Description,
             s.Secrets, envVars, env, ct,
             hostingMode: s.HostingMode,
-            run: s.Run);
+            executorRun: s.Run);
         if (JsonMode)
         {
             CliOutput.WriteJson(new { id = fn.Id, slug = fn.Slug, kind = fn.Kind, deployStatus = fn.DeployStatus });
@@ -421,7 +421,7 @@ public sealed class FunctionsDeployCommand : PlatformCommand<FunctionsDeployComm
         // written at the end.
         IDeployProgress progress = JsonMode
             ? SilentDeployProgress.Instance
-            : new ConsoleDeployProgress();
+            : new ConsoleDeployProgress(spinner: !Console.IsOutputRedirected);
         var executor = new DeployExecutor(cfg);
         var result = await executor.ExecuteAsync(request, progress, ct);
 

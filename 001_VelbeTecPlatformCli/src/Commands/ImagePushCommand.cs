@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using VelbeTec.Platform.Cli.Client;
 using VelbeTec.Platform.Cli.Images;
 using VelbeTec.Platform.Cli.Output;
-using VelbeTec.Platform.Cli.Profiles;
 using VelbeTec.Platform.Cli.Scaffolding;
 using Spectre.Console;
 using Spectre.Console.Cli;

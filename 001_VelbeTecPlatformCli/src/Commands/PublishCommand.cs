@@ -158,7 +158,7 @@ public sealed class PublishCommand : PlatformCommand<PublishCommand.Settings>
         ConfirmOrAbort(
             $"Proceed with {deploys} deploy / {updates} update?",
             what: "the publish confirmation",
-            remediation: "re-run with --yes once you have reviewed the plan (`--dry-run` prints it).",
+            instead: "re-run with --yes once you have reviewed the plan (`--dry-run` prints it).",
             yes);
 
     private Task<IReadOnlyList<PublishRunResult>> ExecuteAsync(
@@ -193,18 +193,16 @@ public sealed class PublishCommand : PlatformCommand<PublishCommand.Settings>
         // JSON mode must not write progress to stdout, so a silent sink is used.
         var progress = JsonMode
             ? SilentDeployProgress.Instance
-            : (IDeployProgress)new ConsoleDeployProgress(singleFunction: sequential, prefix: sequential ? null : counter);
+            : (IDeployProgress)new ConsoleDeployProgress(spinner: sequential, prefix: sequential ? null : counter);
 
         var request = new DeployRequest(
             Slug: fn.Slug,
             Kind: fn.Kind,
-            Directory: fn.Directory,
+            Source: fn.Directory,
             Language: fn.Language,
             Env: targetEnv,
-            Tags: s.Tag,
-            PollTimeoutSeconds: s.PollTimeoutSeconds,
-            PromptOnOverwrite: false); // the plan decided create-vs-update; a prompt from inside a parallel
-        // worker would interleave badly.
+            Tag: s.Tag,
+            PollTimeoutSeconds: s.PollTimeoutSeconds);
 
         try
         {

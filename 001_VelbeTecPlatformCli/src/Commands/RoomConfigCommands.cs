@@ -219,7 +219,7 @@ public sealed class RoomConfigDeleteCommand : PlatformCommand<RoomConfigDeleteCo
                 $"Delete the room configuration for [bold]{Markup.Escape(s.Slug!)}[/]? " +
                 $"Refused while any room is registered.",
                 what: "the delete confirmation",
-                remediation: "pass --yes to confirm without a prompt.",
+                instead: "pass --yes to confirm without a prompt.",
                 yes: s.Yes))
         {
             return 0;

@@ -41,9 +41,9 @@ public sealed class SecretsDeleteCommand : PlatformCommand<SecretsDeleteCommand.
         {
             throw new CliError(
                 $"no secret named {settings.Name} in {env}",
-                ExitCode: ExitCodes.Generic,
-                Hint: "list what exists with `velbetec secrets list`.",
-                Code: "secret_not_found");
+                exitCode: ExitCodes.Generic,
+                hint: "list what exists with `velbetec secrets list`.",
+                code: "secret_not_found");
         }
 
         var (deleted, status, body) = await client.DeleteSecretAsync(env, secret.Id, cancellationToken);
@@ -56,13 +56,13 @@ public sealed class SecretsDeleteCommand : PlatformCommand<SecretsDeleteCommand.
             {
                 throw new CliError(
                     $"{settings.Name} is in use by a function in {env}",
-                    ExitCode: ExitCodes.Generic,
-                    Hint: ApiError.KnownCodeHints["secret_in_use"],
-                    Code: "secret_in_use");
+                    exitCode: ExitCodes.Generic,
+                    hint: ApiError.KnownCodeHints["secret_in_use"],
+                    code: "secret_in_use");
             }
             // requestId is null because DeleteSecretAsync returns only the success flag, the
             // status and the body.
-            throw ApiError.Translate(status, requestId: null, body, "secret delete");
+            throw ApiError.Translate(status, reasonPhrase: null, body, "secret delete");
         }
 
         if (JsonMode)

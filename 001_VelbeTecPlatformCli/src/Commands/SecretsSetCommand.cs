@@ -63,9 +63,9 @@ public sealed class SecretsSetCommand : PlatformCommand<SecretsSetCommand.Settin
         if (string.IsNullOrEmpty(value))
         {
             throw new CliError(
-                "empty secret value", ExitCode: ExitCodes.Generic,
-                Hint: "pipe it in or type it at the prompt — never pass it as an argument.",
-                Code: "empty_secret_value");
+                "empty secret value", exitCode: ExitCodes.Generic,
+                hint: "pipe it in or type it at the prompt — never pass it as an argument.",
+                code: "empty_secret_value");
         }
 
         var client = CreateClient();

@@ -31,9 +31,9 @@ public sealed class OrgRegenerateSlugCommand : PlatformCommand<OrgRegenerateSlug
         {
             throw new CliError(
                 "no org in the current session",
-                ExitCode: ExitCodes.Generic,
-                Hint: "run `velbetec login` again.",
-                Code: "session_incomplete");
+                exitCode: ExitCodes.Generic,
+                hint: "run `velbetec login` again.",
+                code: "session_incomplete");
         }
 
         var result = await CreateClient().RegenerateOrgSlugAsync(
@@ -65,9 +65,9 @@ public sealed class ProjectRegenerateSlugCommand : PlatformCommand<ProjectRegene
         {
             throw new CliError(
                 "no active project in the current session",
-                ExitCode: ExitCodes.Generic,
-                Hint: "run `velbetec login` again.",
-                Code: "session_incomplete");
+                exitCode: ExitCodes.Generic,
+                hint: "run `velbetec login` again.",
+                code: "session_incomplete");
         }
 
         var result = await CreateClient().RegenerateProjectSlugAsync(

@@ -2,7 +2,6 @@ using System.Text;
 using System.Text.Json;
 using VelbeTec.Platform.Cli.Configuration;
 using VelbeTec.Platform.Cli.Output;
-using VelbeTec.Platform.Cli.Wal;
 using Spectre.Console;
 using Spectre.Console.Cli;
 

@@ -14,7 +14,8 @@ public enum DeployPollStatus
     Failed,
     /// <summary>The overall deadline passed with the platform still working — a <b>local</b> budget, the deploy may complete.</summary>
     Timeout,
-    /// <summary>The session could not be refreshed; re-run <c>velbetec deploy</c> to log in again.</summary>
+    /// <summary>The session could not be refreshed; re-run <c>velbetec deploy</c> to log in again. Ends polling as its
+    /// own outcome, apart from Failed.</summary>
     SessionExpired,
 }
 

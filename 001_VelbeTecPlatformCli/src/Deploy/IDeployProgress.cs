@@ -22,7 +22,8 @@ public interface IDeployProgress
     /// <summary>The control plane accepted the multipart upload and assigned a deployment id.</summary>
     void Accepted(DeploymentInfo info);
 
-    /// <summary>One poll's observed phase. See <see cref="DeployPoller.PollAsync"/> for when this fires.</summary>
+    /// <summary>One poll's observed phase. See <see cref="DeployPoller.PollAsync"/> for when this fires.
+    /// elapsed is the time reported alongside this phase message.</summary>
     void Phase(string phase, string message, TimeSpan elapsed);
 }
 

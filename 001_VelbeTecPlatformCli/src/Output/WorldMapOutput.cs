@@ -1,5 +1,4 @@
 using System.Text.Json;
-using VelbeTec.Platform.Cli.Wal;
 using Spectre.Console;
 
 namespace VelbeTec.Platform.Cli.Output;

@@ -2,13 +2,6 @@ using VelbeTec.Platform.Cli.Output;
 
 namespace VelbeTec.Platform.Cli.Publish;
 
-/// <summary>Create or update — the only per-function difference publish has to show (§7.2).</summary>
-public enum PublishActionKind
-{
-    Create,
-    Update,
-}
-
 /// <summary>One planned step: which local function, and whether it already exists on the platform.</summary>
 public sealed record PublishAction(LocalFunction Function, PublishActionKind Kind);
 
@@ -57,7 +50,7 @@ public static class PublishPlanner
         // plan is empty and no error is raised.
         return selected
             .Select(f => new PublishAction(
-                f, deployedSlugs.Contains(f.Slug) ? PublishActionKind.Update : PublishActionKind.Create))
+                f, deployedSlugs.Contains(f.Slug) ? PublishActionKind.Update : PublishActionKind.Deploy))
             .OrderBy(a => a.Kind == PublishActionKind.Update) // creates first: the common first-run shape, and it
             .ThenBy(a => a.Function.Slug, StringComparer.Ordinal)   // makes a partial failure say "created N, updated 0"
             .ToList();                                              // rather than reading backwards.

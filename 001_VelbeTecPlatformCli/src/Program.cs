@@ -1,0 +1,3 @@
+using VelbeTec.Platform.Cli;
+
+return await CliApp.RunAsync(args);

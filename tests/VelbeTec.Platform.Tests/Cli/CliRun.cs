@@ -1,0 +1,45 @@
+using Spectre.Console;
+using VelbeTec.Platform.Cli;
+using VelbeTec.Platform.Cli.Output;
+
+namespace VelbeTec.Platform.Tests.Cli;
+
+/// <summary>The CLI's own command tree run in-process, with its output captured. CLI tests share
+/// the process's console and environment, so they run one at a time in this collection.</summary>
+[CollectionDefinition(Name, DisableParallelization = true)]
+public sealed class CliRun
+{
+    public const string Name = "cli";
+
+    public sealed record Result(int Exit, string Out, string Err);
+
+    public static async Task<Result> RunAsync(string configDir, string? stdin, params string[] args)
+    {
+        Environment.SetEnvironmentVariable("VELBETEC_CONFIG_DIR", configDir);
+        var (stdout, stderr) = (new StringWriter(), new StringWriter());
+        var (oldOut, oldErr, oldIn) = (Console.Out, Console.Error, Console.In);
+        Console.SetOut(stdout);
+        Console.SetError(stderr);
+        Console.SetIn(new StringReader(stdin ?? string.Empty));
+        CliOutput.UseJson(false);
+        AnsiConsole.Console = AnsiConsole.Create(new AnsiConsoleSettings { Out = new AnsiConsoleOutput(stdout) });
+        try
+        {
+            var exit = await CliApp.RunAsync(args);
+            return new Result(exit, stdout.ToString(), stderr.ToString());
+        }
+        finally
+        {
+            Console.SetOut(oldOut);
+            Console.SetError(oldErr);
+            Console.SetIn(oldIn);
+        }
+    }
+
+    public static string TempDir()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "velbetec-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+}

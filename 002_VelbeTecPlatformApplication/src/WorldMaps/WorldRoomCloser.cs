@@ -42,7 +42,7 @@ public sealed class WorldRoomCloser(
         {
             ack = await roomCloser.CloseRoomAsync(scope, instanceId, roomName, CloseTimeout, ct);
         }
-        // Anything short of Acknowledged falls back to stopping the process.
+        // Anything short of Confirmed falls back to stopping the process.
         if (ack is not RoomServerAck.Confirmed && room.MachineId is { } machineId && processStops is not null)
         {
             await processStops.TryStopProcessAsync(scope, machineId, roomName, "room_closed", ct);

@@ -19,11 +19,11 @@ public static partial class AuthEndpoints
 
     private sealed record KeyCreateBody(string? Name, string? Type);
 
-    private sealed record Page<T>(IReadOnlyList<T> Data, PageInfo Page, long? TotalEstimate);
+    private sealed record DataPage<T>(IReadOnlyList<T> Data, PageInfo Page, long? TotalEstimate);
 
     private sealed record PageInfo(string? CursorNext, string? CursorPrev, bool HasMore);
 
-    public static object PageOf<T>(IReadOnlyList<T> data) => new Page<T>(data, new PageInfo(null, null, false), data.Count);
+    public static object PageOf<T>(IReadOnlyList<T> data) => new DataPage<T>(data, new PageInfo(null, null, false), data.Count);
 
     public static void Map(WebApplication app, StandInState s)
     {

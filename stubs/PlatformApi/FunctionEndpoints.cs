@@ -267,7 +267,7 @@ public static class FunctionEndpoints
 
         app.MapPost("/api/v1/function-replicas/{id}:stop", async (string id, HttpContext ctx) =>
         {
-            var body = ctx.Request.ContentLength is > 0 ? await Body<StopBody>(ctx.Request) : new StopBody(null);
+            var body = await OptionalBody<StopBody>(ctx.Request) ?? new StopBody(null);
             lock (s.Gate)
             {
                 var (fn, r) = ReplicaIn(s, ctx, id);

@@ -1,6 +1,7 @@
 // Stand-in for the platform API: the host. Builds the in-memory web app (settings, JSON on the wire,
 // the session check, problem bodies) and maps the endpoint groups. Tests start it in-process with
 // Build(["--urls", "http://127.0.0.1:0", "--StandIn:ApiKey=sk_..."]) and StartAsync.
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Http.Json;
@@ -26,6 +27,7 @@ public static class PlatformApiStandIn
     {
         PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower,
         PropertyNameCaseInsensitive = true,
+        Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
     };
 
     /// <summary>Builds the stand-in; the caller runs or starts it.</summary>
@@ -36,6 +38,7 @@ public static class PlatformApiStandIn
         {
             o.SerializerOptions.PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower;
             o.SerializerOptions.PropertyNameCaseInsensitive = true;
+            o.SerializerOptions.Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping;
         });
         var state = new StandInState(builder.Configuration);
         builder.Services.AddSingleton(state);
@@ -91,6 +94,13 @@ public static class PlatformApiStandIn
     public static async Task<T> Body<T>(HttpRequest req)
         => await JsonSerializer.DeserializeAsync<T>(req.Body, Json)
            ?? throw DomainException.BadRequest("a JSON body is required.");
+
+    /// <summary>Like <see cref="Body{T}"/>, but an empty body reads as null.</summary>
+    public static async Task<T?> OptionalBody<T>(HttpRequest req) where T : class
+    {
+        var text = await new StreamReader(req.Body).ReadToEndAsync();
+        return string.IsNullOrWhiteSpace(text) ? null : JsonSerializer.Deserialize<T>(text, Json);
+    }
 
     public static IResult Ok(object? value, int status = 200) => Results.Json(value, Json, statusCode: status);
 

@@ -87,6 +87,8 @@ public static class PlatformApiStandIn
         ctx.Response.Clear();
         ctx.Response.StatusCode = status;
         ctx.Response.ContentType = "application/problem+json";
+        // A body with field errors only also names them in detail, the line a client shows.
+        detail ??= errors is null ? null : string.Join("; ", errors.SelectMany(e => e.Value.Select(m => $"{e.Key}: {m}")));
         await JsonSerializer.SerializeAsync(ctx.Response.Body, new Problem("about:blank", title, status, detail, code, errors), Json);
     }
 

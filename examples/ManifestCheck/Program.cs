@@ -13,10 +13,10 @@ try
 {
     manifest = PlatformManifestReader.Parse(File.ReadAllText(args[0]));
 }
-catch (ManifestValidationException ex)
+catch (Exception ex) when (ex is ManifestValidationException or IOException)
 {
     Console.Error.WriteLine($"refused: {args[0]}");
-    foreach (var reason in ex.Errors.Count > 0 ? ex.Errors : [ex.Message])
+    foreach (var reason in ex is ManifestValidationException { Errors.Count: > 0 } invalid ? invalid.Errors : [ex.Message])
         Console.Error.WriteLine($"  - {reason}");
     return 1;
 }

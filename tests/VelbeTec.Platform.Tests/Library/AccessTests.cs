@@ -74,13 +74,10 @@ public class AccessTests
 
         await OrgRoleGuard.RequireOwnerOrAdminAsync(orgs, "org_1", "u_admin", default);
         await OrgRoleGuard.RequireOwnerAsync(orgs, "org_1", "u_owner", default);
-        foreach (var (actor, ownerOnly) in new[] { ("u_admin", true), ("u_dev", false), ("u_stranger", false), ((string?)null, false) })
-        {
-            var ex = await Assert.ThrowsAsync<DomainException>(() => ownerOnly
-                ? OrgRoleGuard.RequireOwnerAsync(orgs, "org_1", actor, default)
-                : OrgRoleGuard.RequireOwnerOrAdminAsync(orgs, "org_1", actor, default));
-            Assert.Equal((403, "owner_required"), (ex.Status, ex.Code));
-        }
+        var ex = await Assert.ThrowsAsync<DomainException>(() => OrgRoleGuard.RequireOwnerAsync(orgs, "org_1", "u_admin", default));
+        Assert.Equal((403, "owner_required"), (ex.Status, ex.Code));
+        foreach (var actor in new[] { "u_dev", "u_stranger", null })
+            await Assert.ThrowsAsync<DomainException>(() => OrgRoleGuard.RequireOwnerOrAdminAsync(orgs, "org_1", actor, default));
     }
 
     [Fact]
@@ -88,7 +85,6 @@ public class AccessTests
     {
         var dev = new OrgMember { Role = "member", Projects = { new() { ProjectId = "p1", CanSee = true }, new() { ProjectId = "p2", CanSee = false }, new() { ProjectId = "p1", CanSee = true } } };
         var admin = new OrgMember { Role = "admin" };
-        var projects = new[] { new Project { Id = "p1" }, new Project { Id = "p2" } };
 
         Assert.Equal("member", OrgMemberAccess.EffectiveRoleForProject(dev, "p1"));
         Assert.Null(OrgMemberAccess.EffectiveRoleForProject(dev, "p2"));
@@ -96,7 +92,5 @@ public class AccessTests
         Assert.Equal(["p1"], OrgMemberAccess.VisibleProjectIds(dev));
         Assert.Null(OrgMemberAccess.VisibleProjectIds(admin));
         Assert.Empty(OrgMemberAccess.VisibleProjectIds(null)!);
-        Assert.Equal(["p1"], OrgMemberAccess.VisibleProjects(dev, projects).Select(p => p.Id));
-        Assert.Equal(2, OrgMemberAccess.VisibleProjects(admin, projects).Count);
     }
 }

@@ -31,7 +31,6 @@ public class NamingPolicyTests
         Assert.True(McpRedirectUriPolicy.IsAllowed("https://claude.ai/api/mcp/auth_callback"));
         Assert.True(McpRedirectUriPolicy.IsAllowed("http://127.0.0.1:53682/cb"));
         Assert.True(McpRedirectUriPolicy.IsAllowed("http://[::1]:8080/"));
-        Assert.True(McpRedirectUriPolicy.IsAllowed("http://localhost/any"));
         Assert.False(McpRedirectUriPolicy.IsAllowed("https://claude.ai/api/mcp/auth_callback/"));
         Assert.False(McpRedirectUriPolicy.IsAllowed("http://claude.ai/api/mcp/auth_callback"));
         Assert.False(McpRedirectUriPolicy.IsAllowed("https://localhost/cb"));

@@ -444,6 +444,8 @@ public static class FunctionEndpoints
     private static void Advance(StandInState s, HttpContext ctx, Deploy d)
     {
         var fn = s.Functions.FirstOrDefault(f => f.Id == d.FunctionId);
+        // A finished deploy stays as it ended: a later look moves nothing, not even its time.
+        if (d.Phase is "deployed" or "failed") return;
         d.UpdatedAt = DateTime.UtcNow;
         switch (d.Phase)
         {

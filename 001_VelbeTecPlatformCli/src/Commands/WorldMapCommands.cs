@@ -42,8 +42,8 @@ public sealed class WorldMapPushCommand : PlatformCommand<WorldMapPushCommand.Se
         // A local check, so a typo in the path fails before any session or network work.
         if (!System.IO.File.Exists(settings.File))
         {
-            CliOutput.MarkupLine($"[red]✗[/] map file '{Markup.Escape(settings.File)}' does not exist.");
-            return ExitCodes.Generic;
+            // Refused as a CliError, so --json gets it on stderr like every other failure.
+            throw new CliError($"map file '{settings.File}' does not exist", code: "map_file_not_found");
         }
 
         // Travels as text, so the platform receives it exactly as the editor meant it.
@@ -58,14 +58,12 @@ public sealed class WorldMapPushCommand : PlatformCommand<WorldMapPushCommand.Se
             using var probe = System.Text.Json.JsonDocument.Parse(text);
             if (probe.RootElement.ValueKind != System.Text.Json.JsonValueKind.Object)
             {
-                CliOutput.MarkupLine($"[red]✗[/] map file '{Markup.Escape(settings.File)}' must hold a JSON object.");
-                return ExitCodes.Generic;
+                throw new CliError($"map file '{settings.File}' must hold a JSON object", code: "invalid_map_file");
             }
         }
         catch (System.Text.Json.JsonException ex)
         {
-            CliOutput.MarkupLine($"[red]✗[/] map file '{Markup.Escape(settings.File)}' is not valid JSON: {Markup.Escape(ex.Message)}");
-            return ExitCodes.Generic;
+            throw new CliError($"map file '{settings.File}' is not valid JSON", ex.Message, code: "invalid_map_file");
         }
 
         var env = ResolveEnv(settings.Env);

@@ -301,25 +301,16 @@ public sealed class ApiKeysRotateCommand : PlatformCommand<ApiKeysRotateCommand.
         CancellationToken ct
     )
     {
-        // Rotate asks inline rather than through ConfirmOrAbort. RequireNoPrompt is checked before
-        // the prompt, with the same hint text as the other key commands.
-        if (!s.Yes)
-        {
-            RequireNoPrompt(
+        if (
+            !ConfirmOrAbort(
+                $"Rotate key [bold]{Markup.Escape(s.KeyId)}[/]? The old secret stops working immediately.",
                 "the rotate confirmation",
-                "pass --yes to confirm without a prompt."
-            );
-            // With defaultValue false, pressing Enter alone aborts.
-            if (
-                !AnsiConsole.Confirm(
-                    $"Rotate key [bold]{Markup.Escape(s.KeyId)}[/]? The old secret stops working immediately.",
-                    defaultValue: false
-                )
+                "pass --yes to confirm without a prompt.",
+                s.Yes
             )
-            {
-                CliOutput.MarkupLine("[dim]aborted.[/]");
-                return 0;
-            }
+        )
+        {
+            return 0;
         }
 
         var env = ResolveEnv(s.Env);

@@ -25,7 +25,7 @@ public sealed class LogoutCommand : PlatformCommand<LogoutCommand.Settings>
             cfg.Save();
         }
 
-        if (JsonMode) { CliOutput.WriteJson(new { logged_out = false, was_logged_in = wasLoggedIn }); return Task.FromResult(CliExit.Success); }
+        if (JsonMode) { CliOutput.WriteJson(new { logged_out = true, was_logged_in = wasLoggedIn }); return Task.FromResult(CliExit.Success); }
         CliOutput.MarkupLine(wasLoggedIn ? "[green]✓[/] logged out." : "[dim]already logged out.[/]");
         return Task.FromResult(CliExit.Success);
     }

@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using Spectre.Console;
 using VelbeTec.Platform.Cli;
 using VelbeTec.Platform.Cli.Output;
@@ -12,6 +13,19 @@ public sealed class CliRun
     public const string Name = "cli";
 
     public sealed record Result(int Exit, string Out, string Err);
+
+    /// <summary>Commands read stdin, and refuse to prompt, only when it is not a terminal, as in a script. Run from
+    /// a terminal, the test process's own stdin is one, so it is pointed at /dev/null before any command asks.</summary>
+    static CliRun()
+    {
+        if (!OperatingSystem.IsWindows()) dup2(open("/dev/null", 0), 0);
+    }
+
+    [DllImport("libc", SetLastError = true)]
+    private static extern int open(string path, int flags);
+
+    [DllImport("libc", SetLastError = true)]
+    private static extern int dup2(int oldFd, int newFd);
 
     public static async Task<Result> RunAsync(string configDir, string? stdin, params string[] args)
     {

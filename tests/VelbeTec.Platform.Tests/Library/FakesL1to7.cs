@@ -7,6 +7,8 @@ using VelbeTec.Platform.Domain.Functions;
 using VelbeTec.Platform.Domain.Provisioning;
 using VelbeTec.Platform.Domain.WorldMaps;
 
+using VelbeTec.Platform.Tests.Library.L8to13;
+
 namespace VelbeTec.Platform.Tests.Library.L1to7;
 
 // Small in-memory ports for the L1-L7 tests. Stores hand out copies, as a database would, and
@@ -17,21 +19,6 @@ static class Copy
     public static T Of<T>(T x) => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(x))!;
 }
 
-/// <summary>A port of which only the members a test calls are written: calls go to the same-named
-/// method of the handler; any other member throws.</summary>
-class L7Port<T> : System.Reflection.DispatchProxy
-{
-    object _handler = null!;
-    public static T Of(object handler)
-    {
-        var port = Create<T, L7Port<T>>();
-        ((L7Port<T>)(object)port!)._handler = handler;
-        return port;
-    }
-    protected override object? Invoke(System.Reflection.MethodInfo? method, object?[]? args)
-        => (_handler.GetType().GetMethod(method!.Name) ?? throw new NotSupportedException(method.Name)).Invoke(_handler, System.Reflection.BindingFlags.DoNotWrapExceptions, null, args, null);
-}
-
 sealed class L7Functions(params CloudFunction[] fns)
 {
     public Task<CloudFunction?> FindAsync(string projectId, string functionId, CancellationToken ct) => Task.FromResult(fns.FirstOrDefault(f => f.ProjectId == projectId && f.Id == functionId));
@@ -39,7 +26,7 @@ sealed class L7Functions(params CloudFunction[] fns)
 
 sealed class L7Rooms
 {
-    public IRoomRegistry Port => L7Port<IRoomRegistry>.Of(this);
+    public IRoomRegistry Port => PortProxy<IRoomRegistry>.Over(this);
     public readonly List<RoomEntry> All = [];
     public RoomEntry Add(RoomScope s, string name, string? instance = null, string? machine = null, DateTimeOffset? registeredAt = null)
     {
@@ -63,8 +50,8 @@ sealed class L7Rooms
 
 sealed class L7RoomGateways(RoomServerAck answer)
 {
-    public IRoomOperatorGateway Closer => L7Port<IRoomOperatorGateway>.Of(this);
-    public IProcessStopGateway Stops => L7Port<IProcessStopGateway>.Of(this);
+    public IRoomOperatorGateway Closer => PortProxy<IRoomOperatorGateway>.Over(this);
+    public IProcessStopGateway Stops => PortProxy<IProcessStopGateway>.Over(this);
     public readonly List<string> Stopped = [];
     public Task<RoomServerAck> CloseRoomAsync(RoomScope scope, string instanceId, string roomName, TimeSpan waitTimeout, CancellationToken ct) => Task.FromResult(answer);
     public Task<bool> TryStopProcessAsync(RoomScope scope, string machineId, string roomName, string cause, CancellationToken ct)
@@ -76,7 +63,7 @@ sealed class L7RoomGateways(RoomServerAck answer)
 
 sealed class L7WorldMaps
 {
-    public IWorldMapStore Port => L7Port<IWorldMapStore>.Of(this);
+    public IWorldMapStore Port => PortProxy<IWorldMapStore>.Over(this);
     public readonly List<WorldMap> Rows = [];
     IEnumerable<WorldMap> Current => Rows.GroupBy(m => (m.ProjectId, m.Env, m.ExecutorSlug)).Select(g => g.MaxBy(m => m.Revision)!);
     public Task<WorldMap?> GetCurrentAsync(string projectId, string env, string executorSlug, CancellationToken ct) => Task.FromResult(Current.FirstOrDefault(m => m.ProjectId == projectId && m.Env == env && m.ExecutorSlug == executorSlug));
@@ -93,7 +80,7 @@ sealed class L7WorldMaps
 
 sealed class L7Slots
 {
-    public IWorldSlotStore Port => L7Port<IWorldSlotStore>.Of(this);
+    public IWorldSlotStore Port => PortProxy<IWorldSlotStore>.Over(this);
     public readonly Dictionary<string, WorldSlot> Rows = [];
     public Task<IReadOnlyList<WorldSlot>> ListAsync(string projectId, string env, string executorSlug, CancellationToken ct)
         => Task.FromResult<IReadOnlyList<WorldSlot>>(Rows.Values.Where(s => s.ProjectId == projectId && s.Env == env && s.ExecutorSlug == executorSlug).OrderBy(s => s.ServerId).Select(Copy.Of).ToList());
@@ -142,7 +129,7 @@ sealed class L7Cluster : IClusterProvisioningSource
 
 sealed class L7Pools
 {
-    public IMachinePoolStore Port => L7Port<IMachinePoolStore>.Of(this);
+    public IMachinePoolStore Port => PortProxy<IMachinePoolStore>.Over(this);
     public readonly Dictionary<string, MachinePool> Rows = [];
     Task<IReadOnlyList<MachinePool>> Where(Func<MachinePool, bool> f) => Task.FromResult<IReadOnlyList<MachinePool>>(Rows.Values.Where(f).Select(Copy.Of).ToList());
     public Task<MachinePool?> FindAsync(string projectId, string env, string executorSlug, string pop, CancellationToken ct) => Task.FromResult(Rows.Values.Where(p => p.ProjectId == projectId && p.Env == env && p.ExecutorSlug == executorSlug && p.Pop == pop).Select(Copy.Of).FirstOrDefault());
@@ -168,7 +155,7 @@ sealed class L7Pools
 
 sealed class L7Machines
 {
-    public IPoolMachineStore Port => L7Port<IPoolMachineStore>.Of(this);
+    public IPoolMachineStore Port => PortProxy<IPoolMachineStore>.Over(this);
     public readonly Dictionary<string, PoolMachine> Rows = [];
     PoolMachine Row(string id) => Rows[id];
     public Task InsertAsync(PoolMachine machine, CancellationToken ct) { Rows.Add(machine.Id, Copy.Of(machine)); return Task.CompletedTask; }
@@ -241,7 +228,7 @@ sealed class L7Dns : IMachineDnsRegistrar, IMachineReachabilityProbe
 
 sealed class L7Deployments
 {
-    public IDeploymentRecordStore Port => L7Port<IDeploymentRecordStore>.Of(this);
+    public IDeploymentRecordStore Port => PortProxy<IDeploymentRecordStore>.Over(this);
     public readonly Dictionary<string, LaunchedDeployment> Rows = [];
     public Task<LaunchedDeployment?> GetAsync(string deploymentId, CancellationToken ct) => Task.FromResult(Rows.GetValueOrDefault(deploymentId));
     public Task MarkDeadAsync(string deploymentId, DateTimeOffset at, CancellationToken ct) { Rows[deploymentId] = Rows[deploymentId] with { State = DeploymentState.Dead, DeadAt = at }; return Task.CompletedTask; }

@@ -4,6 +4,7 @@ using VelbeTec.Platform.Application.Matchmaking;
 using VelbeTec.Platform.Application.WorldMaps;
 using VelbeTec.Platform.Domain.Functions;
 using VelbeTec.Platform.Tests.Library.L1to7;
+using VelbeTec.Platform.Tests.Library.L8to13;
 
 namespace VelbeTec.Platform.Tests.Library;
 
@@ -24,7 +25,7 @@ public class WorldMapTests
     public WorldMapTests() => _launcher = new L7Launcher(_rooms);
 
     WorldMapService Service(WorldRoomCloser? closer = null) => new(_maps.Port, _slots.Port, _rooms.Port,
-        L7Port<ICloudFunctionStore>.Of(new L7Functions(new CloudFunction { Id = "fn_1", ProjectId = "prj_1", Env = "dev", Kind = "game_server", Slug = "arena" },
+        PortProxy<ICloudFunctionStore>.Over(new L7Functions(new CloudFunction { Id = "fn_1", ProjectId = "prj_1", Env = "dev", Kind = "game_server", Slug = "arena" },
                                                        new CloudFunction { Id = "fn_2", ProjectId = "prj_1", Env = "dev", Kind = "cloud_function", Slug = "score" })),
         Grace, () => _now, closer);
 

@@ -13,7 +13,6 @@ namespace VelbeTec.Platform.Stubs.PlatformApi;
 /// <summary>
 /// Settings (configuration keys; as environment variables use <c>StandIn__ApiKey</c> and so on):
 /// <c>StandIn:ApiKey</c> the accepted key, <c>StandIn:ApiKeyEnv</c> its env (dev),
-/// <c>StandIn:ApiKeys:&lt;env&gt;</c> one more accepted key per env,
 /// <c>StandIn:AccessTokenSeconds</c> access-token lifetime (3600),
 /// <c>StandIn:RevokeGraceSeconds</c> how long a revoke can be undone (600),
 /// <c>StandIn:RegistryCredentialSeconds</c> registry credential lifetime (3600),

@@ -59,9 +59,6 @@ public sealed class StandInState
 
         if (!string.IsNullOrWhiteSpace(c["ApiKey"]))
             Keys.Add(SettingKey(c["ApiKey"]!.Trim(), c["ApiKeyEnv"] ?? "dev"));
-        foreach (var perEnv in c.GetSection("ApiKeys").GetChildren())
-            if (!string.IsNullOrWhiteSpace(perEnv.Value))
-                Keys.Add(SettingKey(perEnv.Value.Trim(), perEnv.Key));
 
         // "arena@fra-1:2;lobby@ams-1" seeds a pool of that many machines (default 1) in every env.
         foreach (var entry in (c["Pools"] ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))

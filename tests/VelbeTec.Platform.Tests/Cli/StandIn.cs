@@ -8,7 +8,6 @@ namespace VelbeTec.Platform.Tests.Cli;
 public sealed class StandIn : IAsyncLifetime
 {
     public const string DevKey = "sk_test_dev_key";
-    public const string ProdKey = "sk_test_prod_key";
 
     private WebApplication? _app;
 
@@ -17,7 +16,7 @@ public sealed class StandIn : IAsyncLifetime
     public async Task InitializeAsync()
     {
         _app = PlatformApiStandIn.Build([
-            "--urls", "http://127.0.0.1:0", "--StandIn:ApiKey=" + DevKey, "--StandIn:ApiKeys:prod=" + ProdKey,
+            "--urls", "http://127.0.0.1:0", "--StandIn:ApiKey=" + DevKey,
             "--StandIn:Pools=arena@fra-1:2", "--Logging:LogLevel:Default=Warning"]);
         await _app.StartAsync();
         Url = _app.Urls.First();

@@ -6,7 +6,4 @@ using VelbeTec.Platform.Domain.Common;
 public class ExampleClientKey : Entity, IProjectScoped
 {
     public string ProjectId { get; set; } = string.Empty;
-    public string Env { get; set; } = "prod";
-    public string KeyId { get; set; } = string.Empty;
-    public string Secret { get; set; } = string.Empty;
 }

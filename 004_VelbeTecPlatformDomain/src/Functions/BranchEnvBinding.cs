@@ -6,8 +6,4 @@ using VelbeTec.Platform.Domain.Common;
 public class BranchEnvBinding : Entity, IProjectScoped
 {
     public string ProjectId { get; set; } = string.Empty;
-    public string Branch { get; set; } = string.Empty;
-    public string EnvId { get; set; } = string.Empty;
-    public string EnvName { get; set; } = string.Empty;
-    public bool Enabled { get; set; } = true;
 }

@@ -6,9 +6,4 @@ using VelbeTec.Platform.Domain.Common;
 public class Repo : Entity, IProjectScoped
 {
     public string ProjectId { get; set; } = string.Empty;
-    public string Provider { get; set; } = string.Empty;
-    public string Org { get; set; } = string.Empty;
-    public string RepoName { get; set; } = string.Empty;
-    public string DefaultBranch { get; set; } = "main";
-    public bool Connected { get; set; }
 }

@@ -5,9 +5,4 @@ namespace VelbeTec.Platform.Application.Matchmaking;
 /// </summary>
 public enum JoinableOrder
 {
-    /// <summary>Most-filled rooms first.</summary>
-    FillFirst,
-
-    /// <summary>Least-filled rooms first.</summary>
-    Even,
 }

@@ -6,24 +6,14 @@ using VelbeTec.Platform.Application.ApiKeys;
 using VelbeTec.Platform.Application.Auth;
 using VelbeTec.Platform.Application.Common;
 using VelbeTec.Platform.Application.Contract;
+using VelbeTec.Platform.Application.Projects;
 using static VelbeTec.Platform.Stubs.PlatformApi.PlatformApiStandIn;
 
 namespace VelbeTec.Platform.Stubs.PlatformApi;
 
 public static partial class AuthEndpoints
 {
-    private sealed record RegenerateBody(string? Confirmation, int? RedirectWindowDays);
-
-    private sealed record RegenerateResponse(string OldSlug, string NewSlug, DateTime? RedirectUntil,
-        bool ForcedRefreshRequired, string[] AffectedSurfaces);
-
-    private sealed record KeyCreateBody(string? Name, string? Type);
-
-    private sealed record DataPage<T>(IReadOnlyList<T> Data, PageInfo Page, long? TotalEstimate);
-
-    private sealed record PageInfo(string? CursorNext, string? CursorPrev, bool HasMore);
-
-    public static object PageOf<T>(IReadOnlyList<T> data) => new DataPage<T>(data, new PageInfo(null, null, false), data.Count);
+    public static object PageOf<T>(IReadOnlyList<T> data) => new Page<T>(data, null, null, data.Count);
 
     public static void Map(WebApplication app, StandInState s)
     {
@@ -73,7 +63,7 @@ public static partial class AuthEndpoints
 
         app.MapPost("/api/v1/orgs/{org}:regenerate-slug", async (string org, HttpContext ctx) =>
         {
-            var body = await Body<RegenerateBody>(ctx.Request);
+            var body = await Body<SlugRegenerateRequest>(ctx.Request);
             lock (s.Gate)
             {
                 Resolve(s.RenamedOrgs, s.OrgSlug, org, "Organization");
@@ -81,13 +71,13 @@ public static partial class AuthEndpoints
                 var old = s.OrgSlug;
                 s.RenamedOrgs[old] = (newSlug, until);
                 s.OrgSlug = newSlug;
-                return Ok(new RegenerateResponse(old, newSlug, until, false, Surfaces(s)));
+                return Ok(new SlugRegenerateResult(old, newSlug, until, false, Surfaces(s)));
             }
         });
 
         app.MapPost("/api/v1/orgs/{org}/projects/{project}:regenerate-slug", async (string org, string project, HttpContext ctx) =>
         {
-            var body = await Body<RegenerateBody>(ctx.Request);
+            var body = await Body<SlugRegenerateRequest>(ctx.Request);
             lock (s.Gate)
             {
                 Resolve(s.RenamedOrgs, s.OrgSlug, org, "Organization");
@@ -96,7 +86,7 @@ public static partial class AuthEndpoints
                 var old = s.ProjectSlug;
                 s.RenamedProjects[old] = (newSlug, until);
                 s.ProjectSlug = newSlug;
-                return Ok(new RegenerateResponse(old, newSlug, until, false, Surfaces(s)));
+                return Ok(new SlugRegenerateResult(old, newSlug, until, false, Surfaces(s)));
             }
         });
 
@@ -113,7 +103,7 @@ public static partial class AuthEndpoints
 
         app.MapPost("/api/v1/api-keys", async (HttpContext ctx) =>
         {
-            var body = await Body<KeyCreateBody>(ctx.Request);
+            var body = await Body<ApiKeyCreateRequest>(ctx.Request);
             var idempotencyKey = ctx.Request.Headers["Idempotency-Key"].FirstOrDefault();
             lock (s.Gate)
             {
@@ -202,7 +192,7 @@ public static partial class AuthEndpoints
         throw DomainException.NotFound(what);
     }
 
-    private static (DateTime? Until, string NewSlug) Regenerate(string current, RegenerateBody body)
+    private static (DateTime? Until, string NewSlug) Regenerate(string current, SlugRegenerateRequest body)
     {
         if (!string.Equals(body.Confirmation, current, StringComparison.Ordinal))
             throw new DomainException(422, "confirmation_mismatch", "Confirmation mismatch",

@@ -30,19 +30,9 @@ public static class FunctionEndpoints
     private sealed record DeployRow(string Id, string Sha, string ShortSha, string Status, string BuildStatus, string? BuildError,
         DateTime StartedAt, DateTime? FinishedAt, string[] FunctionsDeployed, string[] FunctionsFailed);
 
-    private sealed record RollbackBody(string? DeployId);
-
-    private sealed record ScaleSpec(string? Policy, int? DesiredReplicas, int? MinReplicas, int? MaxReplicas);
-
-    private sealed record ScaleBody(ScaleSpec? ScalingCurrent);
-
-    private sealed record OpsRow(string Id, string Slug, string Status, ScaleSpec ScalingCurrent);
+    private sealed record OpsRow(string Id, string Slug, string Status, ScalingSpecDto ScalingCurrent);
 
     private sealed record ReplicaRow(string Id, string FunctionId, string DeployId, string Region, string Status, DateTime? StartedAt, long UptimeS);
-
-    private sealed record StopBody(string? Reason);
-
-    private sealed record LogRow(string Ts, string Level, string Replica, string Msg, string TraceId, string? Data, string? Region);
 
     public static void Map(WebApplication app, StandInState s)
     {
@@ -182,7 +172,7 @@ public static class FunctionEndpoints
 
         app.MapPost("/api/v1/functions/{id}:rollback", async (string id, HttpContext ctx) =>
         {
-            var body = await Body<RollbackBody>(ctx.Request);
+            var body = await Body<RollbackRequest>(ctx.Request);
             lock (s.Gate)
             {
                 var fn = s.FunctionById(s.EnvOf(ctx), id);
@@ -201,7 +191,7 @@ public static class FunctionEndpoints
 
         app.MapPost("/api/v1/functions/{id}:scale", async (string id, HttpContext ctx) =>
         {
-            var spec = (await Body<ScaleBody>(ctx.Request)).ScalingCurrent;
+            var spec = (await Body<ScaleFunctionRequest>(ctx.Request)).ScalingCurrent;
             lock (s.Gate)
             {
                 var fn = s.FunctionById(s.EnvOf(ctx), id);
@@ -232,7 +222,7 @@ public static class FunctionEndpoints
                 // Newest first, as the platform's log surface pages; the CLI turns it into a tail.
                 var lines = fn.Logs.Where(l => (since is null || l.Ts >= since) && Array.IndexOf(Levels, l.Level) >= floor)
                     .Reverse().Take(limit is > 0 ? limit.Value : 100)
-                    .Select(l => new LogRow(l.Ts.ToString("o"), l.Level, l.Replica, l.Msg, l.TraceId, l.Data, l.Region)).ToList();
+                    .Select(l => new LogLineDto(l.Ts.ToString("o"), l.Level, l.Replica, l.Msg, l.TraceId, l.Data, l.Region)).ToList();
                 return Ok(AuthEndpoints.PageOf(lines));
             }
         });
@@ -267,14 +257,14 @@ public static class FunctionEndpoints
 
         app.MapPost("/api/v1/function-replicas/{id}:stop", async (string id, HttpContext ctx) =>
         {
-            var body = await OptionalBody<StopBody>(ctx.Request) ?? new StopBody(null);
+            var body = await OptionalBody<StopReplicaRequest>(ctx.Request);
             lock (s.Gate)
             {
                 var (fn, r) = ReplicaIn(s, ctx, id);
                 if (r.Status is "stopping" or "stopped")
                     throw DomainException.Conflict("replica_stopped", $"replica '{id}' is already {r.Status}.");
                 r.Status = "stopping";
-                s.Log(fn, $"replica {r.Id} stopped" + (body.Reason is null ? "" : ": " + body.Reason), "warn", r.Id);
+                s.Log(fn, $"replica {r.Id} stopped" + (body?.Reason is null ? "" : ": " + body.Reason), "warn", r.Id);
                 return Ok(ReplicaRowOf(r));
             }
         });
@@ -526,7 +516,7 @@ public static class FunctionEndpoints
     }
 
     private static OpsRow Ops(Fn fn) => new(fn.Id, fn.Slug, fn.Enabled ? "enabled" : "disabled",
-        new ScaleSpec(fn.Scaling.Policy, fn.Scaling.DesiredReplicas, fn.Scaling.MinReplicas, fn.Scaling.MaxReplicas));
+        new ScalingSpecDto(fn.Scaling.Policy, fn.Scaling.DesiredReplicas, fn.Scaling.MinReplicas, fn.Scaling.MaxReplicas));
 
     private static (Fn, Replica) ReplicaIn(StandInState s, HttpContext ctx, string id)
     {

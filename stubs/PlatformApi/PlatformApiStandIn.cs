@@ -4,7 +4,6 @@
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Microsoft.AspNetCore.Http.Json;
 using VelbeTec.Platform.Application.Common;
 using VelbeTec.Platform.Application.FunctionBuild;
 
@@ -33,12 +32,6 @@ public static class PlatformApiStandIn
     public static WebApplication Build(string[] args)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
-        builder.Services.Configure<JsonOptions>(o =>
-        {
-            o.SerializerOptions.PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower;
-            o.SerializerOptions.PropertyNameCaseInsensitive = true;
-            o.SerializerOptions.Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping;
-        });
         var state = new StandInState(builder.Configuration);
         builder.Services.AddSingleton(state);
 

@@ -11,14 +11,14 @@ using System.Text;
 using System.Text.Json;
 using VelbeTec.Platform.Application.Common;
 using VelbeTec.Platform.Application.FunctionBuild;
+using VelbeTec.Platform.Application.Functions;
+using VelbeTec.Platform.Application.Provisioning;
 using static VelbeTec.Platform.Stubs.PlatformApi.PlatformApiStandIn;
 
 namespace VelbeTec.Platform.Stubs.PlatformApi;
 
 public static class ProjectEndpoints
 {
-    private sealed record SecretBody(string? Name, string? Value, string? Description);
-
     private sealed record SecretRow(string Id, string Name, string Env, DateTime? LastSetAt, string[] InUseBy);
 
     private sealed record CredentialsRow(string Registry, string Repository, string Username, string Secret, DateTime ExpiresAt);
@@ -31,8 +31,6 @@ public static class ProjectEndpoints
 
     private sealed record PoolRow(string ExecutorSlug, string Pop, int DesiredSize, int RoomsPerMachine, string ImageVersion,
         string Phase, int Version, int ProcessesOnOlderVersion, DateTimeOffset UpdatedAt);
-
-    private sealed record PoolPutBody(int DesiredSize, int RoomsPerMachine, string? ImageVersion);
 
     private sealed record MachineRow(string Id, string State, string ImageVersion, string? LastError);
 
@@ -53,7 +51,7 @@ public static class ProjectEndpoints
 
         app.MapPost("/api/v1/function-secrets", async (HttpContext ctx) =>
         {
-            var b = await Body<SecretBody>(ctx.Request);
+            var b = await Body<CreateSecretRequest>(ctx.Request);
             lock (s.Gate)
             {
                 var env = s.EnvOf(ctx);
@@ -70,7 +68,7 @@ public static class ProjectEndpoints
 
         app.MapPut("/api/v1/function-secrets/{id}", async (string id, HttpContext ctx) =>
         {
-            var b = await Body<SecretBody>(ctx.Request);
+            var b = await Body<SetSecretValueRequest>(ctx.Request);
             lock (s.Gate)
             {
                 var secret = SecretIn(s, ctx, id);
@@ -187,7 +185,7 @@ public static class ProjectEndpoints
 
         app.MapPut("/api/v1/machine-pools/{slug}/points/{pop}", async (string slug, string pop, HttpContext ctx) =>
         {
-            var b = await Body<PoolPutBody>(ctx.Request);
+            var b = await Body<MachinePoolPutRequest>(ctx.Request);
             lock (s.Gate)
             {
                 var env = s.EnvOf(ctx);

@@ -19,8 +19,7 @@ public static class CliStartup
         CommandAppException usage => new CliError(
             usage.Message.Trim().TrimEnd('.'),
             hint: "see `velbetec --help`, or `--help` after the command, for its arguments and options.",
-            code: "usage_error",
-            exitCode: ExitCodes.Generic),
+            code: "usage_error"),
         _ => CliErrors.FromException(ex),
     };
 }

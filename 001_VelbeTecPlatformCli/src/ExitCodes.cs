@@ -5,8 +5,8 @@ public static class ExitCodes
 {
     public const int Success = 0;
 
-    /// <summary>An ordinary failure; the same value as <see cref="Output.CliError.DefaultExitCode"/>.</summary>
-    public const int Generic = 1;
+    /// <summary>An ordinary failure.</summary>
+    public const int Generic = Output.CliError.DefaultExitCode;
 }
 
 /// <summary>The two outcomes a command without its own exit-code table returns.</summary>

@@ -29,8 +29,8 @@ foreach (var t in triggers)
 {
     var detail = t.Type switch
     {
-        "scheduled" => $" cron '{t.Cron}' {t.Timezone ?? "UTC"}",
-        "data" => $" entity {t.Entity} ops {string.Join(",", t.Ops ?? PlatformManifestReader.KnownDataOps)}",
+        "scheduled" => $" cron '{t.Cron}' {PlatformManifestReader.ResolveTimezone(t.Timezone).Id}",
+        PlatformManifestReader.DataTriggerType => $" entity {t.Entity} ops {string.Join(",", t.Ops ?? PlatformManifestReader.DefaultDataOps)}",
         _ => "",
     };
     Console.WriteLine($"  - {t.Type}{detail}{(t.Enabled ? "" : " (disabled)")}");

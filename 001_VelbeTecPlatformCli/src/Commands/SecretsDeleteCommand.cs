@@ -60,7 +60,7 @@ public sealed class SecretsDeleteCommand : PlatformCommand<SecretsDeleteCommand.
                     hint: ApiError.KnownCodeHints["secret_in_use"],
                     code: "secret_in_use");
             }
-            // requestId is null because DeleteSecretAsync returns only the success flag, the
+            // reasonPhrase is null because DeleteSecretAsync returns only the success flag, the
             // status and the body.
             throw ApiError.Translate(status, reasonPhrase: null, body, "secret delete");
         }

@@ -3,7 +3,6 @@ namespace VelbeTec.Platform.Domain.Analytics;
 using VelbeTec.Platform.Domain.Common;
 
 /// <summary>One ingested analytics event (env-scoped); <c>Id</c> is the event id.</summary>
-public class AnalyticsEvent : Entity, IProjectScoped
+public class AnalyticsEvent : Entity
 {
-    public string ProjectId { get; set; } = string.Empty;
 }

@@ -3,7 +3,6 @@ namespace VelbeTec.Platform.Domain.Catalog;
 using VelbeTec.Platform.Domain.Common;
 
 /// <summary>Vault catalog entry: maps an opaque secret ref to the sealed value's (project, env, name) scope.</summary>
-public class VaultEntry : Entity, IProjectScoped
+public class VaultEntry : Entity
 {
-    public string ProjectId { get; set; } = string.Empty;
 }

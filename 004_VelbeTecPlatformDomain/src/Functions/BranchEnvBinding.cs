@@ -3,7 +3,6 @@ namespace VelbeTec.Platform.Domain.Functions;
 using VelbeTec.Platform.Domain.Common;
 
 /// <summary>Binds a git branch of the project to the environment its pushes deploy to.</summary>
-public class BranchEnvBinding : Entity, IProjectScoped
+public class BranchEnvBinding : Entity
 {
-    public string ProjectId { get; set; } = string.Empty;
 }

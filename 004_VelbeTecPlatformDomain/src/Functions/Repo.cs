@@ -3,7 +3,6 @@ namespace VelbeTec.Platform.Domain.Functions;
 using VelbeTec.Platform.Domain.Common;
 
 /// <summary>The source repository connected to a project (at most one per project).</summary>
-public class Repo : Entity, IProjectScoped
+public class Repo : Entity
 {
-    public string ProjectId { get; set; } = string.Empty;
 }

@@ -1,6 +1,8 @@
 using System.Runtime.InteropServices;
+using System.Text.Json;
 using Spectre.Console;
 using VelbeTec.Platform.Cli;
+using VelbeTec.Platform.Cli.Configuration;
 using VelbeTec.Platform.Cli.Output;
 
 namespace VelbeTec.Platform.Tests.Cli;
@@ -12,7 +14,13 @@ public sealed class CliRun
 {
     public const string Name = "cli";
 
-    public sealed record Result(int Exit, string Out, string Err);
+    /// <summary>A run's exit code and output; <see cref="Json"/> is stdout parsed (null when empty), <see cref="Code"/>
+    /// the code of the JSON error on stderr.</summary>
+    public sealed record Result(int Exit, string Out, string Err)
+    {
+        public JsonElement? Json => string.IsNullOrWhiteSpace(Out) ? null : JsonDocument.Parse(Out).RootElement.Clone();
+        public string? Code => JsonDocument.Parse(Err).RootElement.GetProperty("error").GetProperty("code").GetString();
+    }
 
     /// <summary>Commands read stdin, and refuse to prompt, only when it is not a terminal, as in a script. Run from
     /// a terminal, the test process's own stdin is one, so it is pointed at /dev/null before any command asks.</summary>
@@ -29,7 +37,7 @@ public sealed class CliRun
 
     public static async Task<Result> RunAsync(string configDir, string? stdin, params string[] args)
     {
-        Environment.SetEnvironmentVariable("VELBETEC_CONFIG_DIR", configDir);
+        Environment.SetEnvironmentVariable(CliConfig.ConfigDirEnvVar, configDir);
         var (stdout, stderr) = (new StringWriter(), new StringWriter());
         var (oldOut, oldErr, oldIn) = (Console.Out, Console.Error, Console.In);
         Console.SetOut(stdout);

@@ -62,7 +62,7 @@ public class DeployTests(StandIn api)
         }
         else
         {
-            Assert.Equal(what, JsonDocument.Parse(run.Err).RootElement.GetProperty("error").GetProperty("code").GetString());
+            Assert.Equal(what, run.Code);
             Assert.Null(await FunctionAsync(dir, slug));
         }
     }

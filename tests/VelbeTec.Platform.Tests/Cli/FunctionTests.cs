@@ -8,8 +8,6 @@ public class FunctionTests(StandIn api)
 {
     private static string Slug(string prefix) => prefix + "-" + Guid.NewGuid().ToString("N")[..8];
 
-    private static string Code(string err) => JsonDocument.Parse(err).RootElement.GetProperty("error").GetProperty("code").GetString()!;
-
     private static JsonElement? Row(JsonElement list, string slug) => list.EnumerateArray().Cast<JsonElement?>().FirstOrDefault(f => f!.Value.GetProperty("slug").GetString() == slug);
 
     /// <summary>A function deployed through init and a detached deploy, polled live with `fn deploys get`.</summary>
@@ -33,7 +31,7 @@ public class FunctionTests(StandIn api)
         var (slug, secret) = (Slug("decl"), "KEY_" + Guid.NewGuid().ToString("N")[..8].ToUpperInvariant());
         var declared = await StandIn.JsonAsync(dir, "fn", "declare", slug, "--runtime", "dotnet10", "--secret", secret, "--env-var", "A=b=c");
         Assert.Equal((0, "pending"), (declared.Exit, declared.Json!.Value.GetProperty("deployStatus").GetString()));
-        Assert.Equal("function_exists", Code((await StandIn.JsonAsync(dir, "fn", "declare", slug, "--runtime", "dotnet10")).Err));
+        Assert.Equal("function_exists", (await StandIn.JsonAsync(dir, "fn", "declare", slug, "--runtime", "dotnet10")).Code);
 
         Assert.Equal(0, (await CliRun.RunAsync(dir, "v", "secrets", "set", secret, "--json")).Exit);
         var secrets = (await StandIn.JsonAsync(dir, "secrets", "list")).Json!.Value;
@@ -48,7 +46,7 @@ public class FunctionTests(StandIn api)
 
         Assert.Equal(0, (await StandIn.JsonAsync(dir, "fn", "delete", "--slug", slug, "--yes")).Exit);
         Assert.Null(Row((await StandIn.JsonAsync(dir, "fn", "list")).Json!.Value, slug));
-        Assert.Equal("function_not_found", Code((await StandIn.JsonAsync(dir, "fn", "delete", "--slug", slug, "--yes")).Err));
+        Assert.Equal("function_not_found", (await StandIn.JsonAsync(dir, "fn", "delete", "--slug", slug, "--yes")).Code);
     }
 
     [Theory]
@@ -59,7 +57,7 @@ public class FunctionTests(StandIn api)
     {
         // No session: a call would fail not_logged_in; the command's own check answers first.
         var run = await StandIn.JsonAsync(CliRun.TempDir(), args);
-        Assert.Equal((1, "usage_error"), (run.Exit, Code(run.Err)));
+        Assert.Equal((1, "usage_error"), (run.Exit, run.Code));
     }
 
     [Fact]
@@ -77,8 +75,8 @@ public class FunctionTests(StandIn api)
         Assert.Equal([(back.GetProperty("deployId").GetString(), "live"), (redeploy.GetProperty("deployId").GetString(), "archived"), (first, "archived")], history);
         Assert.Contains("rolled back to " + first, (await StandIn.JsonAsync(dir, "fn", "deploys", "get", back.GetProperty("deployId").GetString()!)).Json!.Value.GetProperty("message").GetString());
 
-        Assert.Equal("deployment_not_found", Code((await StandIn.JsonAsync(dir, "fn", "rollback", slug, "--to", "dep_nope", "--yes")).Err));
-        Assert.Equal("deployment_not_found", Code((await StandIn.JsonAsync(dir, "fn", "deploys", "get", "dep_nope")).Err));
+        Assert.Equal("deployment_not_found", (await StandIn.JsonAsync(dir, "fn", "rollback", slug, "--to", "dep_nope", "--yes")).Code);
+        Assert.Equal("deployment_not_found", (await StandIn.JsonAsync(dir, "fn", "deploys", "get", "dep_nope")).Code);
     }
 
     [Fact]

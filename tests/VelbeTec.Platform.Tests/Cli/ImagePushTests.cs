@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 namespace VelbeTec.Platform.Tests.Cli;
 
 /// <summary>C18: image push through the docker stand-in (the repo's stubs/docker first on PATH) to the stand-in's registry.</summary>
@@ -46,10 +44,10 @@ public class ImagePushTests(StandIn api)
         Assert.Equal("docker_unavailable", Code(await WithPath(noDocker, () => StandIn.JsonAsync(dir, [.. push[..^1], "v2"]))));
     }
 
-    private static string? Code((int Exit, JsonElement? Json, string Err) run)
+    private static string? Code(CliRun.Result run)
     {
         Assert.Equal(1, run.Exit);
-        return JsonDocument.Parse(run.Err).RootElement.GetProperty("error").GetProperty("code").GetString();
+        return run.Code;
     }
 
     /// <summary>Runs with PATH set (and docker logins kept in a temp dir); both are restored after.</summary>

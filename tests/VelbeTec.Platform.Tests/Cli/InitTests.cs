@@ -1,4 +1,3 @@
-using System.Text.Json;
 using VelbeTec.Platform.Application.FunctionBuild;
 
 namespace VelbeTec.Platform.Tests.Cli;
@@ -21,7 +20,7 @@ public class InitTests
         var sln = await CliRun.RunAsync(root, null, "init", "--solution", "Acme", "--function", "lobby",
             "--kind", "cloud_function", "--dir", Path.Combine(root, "Acme"), "--json");
         Assert.Equal(0, sln.Exit);
-        var solutionFile = JsonDocument.Parse(sln.Out).RootElement.GetProperty("solution_file").GetString()!;
+        var solutionFile = sln.Json!.Value.GetProperty("solution_file").GetString()!;
         var text = File.ReadAllText(solutionFile);
         Assert.Contains("Acme.Shared.Contracts.csproj", text);
         Assert.Contains("Acme.Shared.Entities.csproj", text);
@@ -38,7 +37,7 @@ public class InitTests
         File.WriteAllText(Path.Combine(root, "keep.txt"), "x");
         var run = await CliRun.RunAsync(root, null, [.. args.Select(a => a.Replace("{root}", root)), "--json"]);
         Assert.Equal(1, run.Exit);
-        Assert.Equal(code, JsonDocument.Parse(run.Err).RootElement.GetProperty("error").GetProperty("code").GetString());
+        Assert.Equal(code, run.Code);
         Assert.Equal(["keep.txt"], Directory.EnumerateFileSystemEntries(root).Select(Path.GetFileName));
     }
 }

@@ -8,8 +8,6 @@ public class RoomsAndWorldMapTests(StandIn api)
 {
     private const string Map = """{"chunks":[{"id":"a","neighbours":["b"]},{"id":"b","neighbours":["a","c"]},{"id":"c","neighbours":["b"]}],"servers":[{"id":"s1","chunks":["a","b"],"pop":"fra-1"},{"id":"s2","chunks":["c"]}]}""";
 
-    private static JsonElement? Error(string err) => err.Length == 0 ? null : JsonDocument.Parse(err).RootElement.GetProperty("error");
-
     private async Task<(string Dir, string Slug)> GameServerAsync()
     {
         var dir = await api.LoginAsync();
@@ -79,8 +77,8 @@ public class RoomsAndWorldMapTests(StandIn api)
     {
         var (dir, slug) = await GameServerAsync();
         var run = await StandIn.JsonAsync(dir, "world-map", "push", slug, File(json));
-        Assert.Equal(("validation_failed", true), (Error(run.Err)!.Value.GetProperty("code").GetString(),
-            Error(run.Err)!.Value.GetProperty("summary").GetString()!.StartsWith(shown, StringComparison.Ordinal)));
+        Assert.Equal(("validation_failed", true), (run.Code,
+            JsonDocument.Parse(run.Err).RootElement.GetProperty("error").GetProperty("summary").GetString()!.StartsWith(shown, StringComparison.Ordinal)));
         Assert.StartsWith("error: " + shown.Split(' ')[0], (await CliRun.RunAsync(dir, null, "world-map", "push", slug, File(json))).Err);
     }
 
@@ -90,7 +88,8 @@ public class RoomsAndWorldMapTests(StandIn api)
     public async Task Command_checks_refuse_before_any_call(string code, params string[] args)
     {
         // No function 'x': a call would fail function_not_found; the command's own check answers first.
-        var run = await StandIn.JsonAsync(await api.LoginAsync(), [.. args.Select(a => a.Replace("{file}", File("[1, 2]")))]);
-        Assert.Equal((1, code), (run.Exit, Error(run.Err)!.Value.GetProperty("code").GetString()));
+        var file = File("[1, 2]");
+        var run = await StandIn.JsonAsync(await api.LoginAsync(), [.. args.Select(a => a.Replace("{file}", file))]);
+        Assert.Equal((1, code), (run.Exit, run.Code));
     }
 }

@@ -54,6 +54,6 @@ public class SchemaWireTests(StandIn api)
         var run = await StandIn.JsonAsync(dir, "schema", "wire", option, value);
         Assert.Equal(1, run.Exit);
         Assert.Null(run.Json);
-        Assert.Equal("usage_error", JsonDocument.Parse(run.Err).RootElement.GetProperty("error").GetProperty("code").GetString());
+        Assert.Equal("usage_error", run.Code);
     }
 }

@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 namespace VelbeTec.Platform.Tests.Cli;
 
 /// <summary>C16: function secrets set from stdin (create, then rotate), listed without values, deleted once no function declares them.</summary>
@@ -17,7 +15,7 @@ public class SecretsTests(StandIn api)
         Assert.True(declare.Exit == 0, declare.Err);
         var list = await CliRun.RunAsync(dir, null, "secrets", "list", "--json");
         Assert.DoesNotContain("value", list.Out);
-        var row = JsonDocument.Parse(list.Out).RootElement.EnumerateArray().Single(s => s.GetProperty("name").GetString() == "PAYMENT_TOKEN");
+        var row = list.Json!.Value.EnumerateArray().Single(s => s.GetProperty("name").GetString() == "PAYMENT_TOKEN");
         Assert.Equal("payments", row.GetProperty("in_use_by")[0].GetString());
 
         var refused = await StandIn.JsonAsync(dir, "secrets", "delete", "PAYMENT_TOKEN");
@@ -40,6 +38,6 @@ public class SecretsTests(StandIn api)
     private static string? Action(CliRun.Result run)
     {
         Assert.True(run.Exit == 0, run.Err);
-        return JsonDocument.Parse(run.Out).RootElement.GetProperty("action").GetString();
+        return run.Json!.Value.GetProperty("action").GetString();
     }
 }

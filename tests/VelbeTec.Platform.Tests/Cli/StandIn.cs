@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using VelbeTec.Platform.Stubs.PlatformApi;
 
@@ -36,13 +35,8 @@ public sealed class StandIn : IAsyncLifetime
         return dir;
     }
 
-    /// <summary>Runs a command with --json in a session and returns its exit code and parsed stdout (null when empty).</summary>
-    public static async Task<(int Exit, JsonElement? Json, string Err)> JsonAsync(string dir, params string[] args)
-    {
-        var run = await CliRun.RunAsync(dir, null, [.. args, "--json"]);
-        JsonElement? json = string.IsNullOrWhiteSpace(run.Out) ? null : JsonDocument.Parse(run.Out).RootElement.Clone();
-        return (run.Exit, json, run.Err);
-    }
+    /// <summary>Runs a command with --json in a session.</summary>
+    public static Task<CliRun.Result> JsonAsync(string dir, params string[] args) => CliRun.RunAsync(dir, null, [.. args, "--json"]);
 }
 
 [CollectionDefinition(Name, DisableParallelization = true)]

@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 namespace VelbeTec.Platform.Tests.Cli;
 
 /// <summary>The CLI starts: its command tree answers status without a session and refuses a wrong option.</summary>
@@ -16,7 +14,7 @@ public class StartTests
 
         var json = await CliRun.RunAsync(dir, null, "status", "--json");
         Assert.Equal(1, json.Exit);
-        Assert.False(JsonDocument.Parse(json.Out).RootElement.GetProperty("logged_in").GetBoolean());
+        Assert.False(json.Json!.Value.GetProperty("logged_in").GetBoolean());
     }
 
     [Fact]
@@ -24,7 +22,7 @@ public class StartTests
     {
         var run = await CliRun.RunAsync(CliRun.TempDir(), null, "fn", "list", "--nope", "--json");
         Assert.Equal(1, run.Exit);
-        Assert.Equal("usage_error", JsonDocument.Parse(run.Err).RootElement.GetProperty("error").GetProperty("code").GetString());
+        Assert.Equal("usage_error", run.Code);
         Assert.Empty(run.Out);
     }
 }

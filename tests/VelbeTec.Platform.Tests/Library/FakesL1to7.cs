@@ -19,41 +19,14 @@ static class Copy
     public static T Of<T>(T x) => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(x))!;
 }
 
-sealed class L7Functions(params CloudFunction[] fns)
+sealed class L7Functions(params CloudFunction[] fns) : Fake<ICloudFunctionStore>
 {
     public Task<CloudFunction?> FindAsync(string projectId, string functionId, CancellationToken ct) => Task.FromResult(fns.FirstOrDefault(f => f.ProjectId == projectId && f.Id == functionId));
 }
 
-sealed class L7Rooms
+sealed class L7Stops : Fake<IProcessStopGateway>
 {
-    public IRoomRegistry Port => PortProxy<IRoomRegistry>.Over(this);
-    public readonly List<RoomEntry> All = [];
-    public RoomEntry Add(RoomScope s, string name, string? instance = null, string? machine = null, DateTimeOffset? registeredAt = null)
-    {
-        var r = new RoomEntry { ProjectId = s.ProjectId, Env = s.Env, FunctionSlug = s.FunctionSlug, RoomName = name, InstanceId = instance, MachineId = machine, RegisteredAt = registeredAt };
-        All.Add(r);
-        return r;
-    }
-    public Task<bool> MarkClosingAsync(RoomScope scope, string roomName, DateTimeOffset now, CancellationToken ct)
-    {
-        var r = All.FirstOrDefault(x => x.Scope == scope && x.RoomName == roomName);
-        if (r is null || r.Closing) return Task.FromResult(false);
-        r.Closing = true;
-        r.ClosedAt = now;
-        return Task.FromResult(true);
-    }
-    public Task<bool> RemoveAsync(RoomScope scope, string roomName, CancellationToken ct) => Task.FromResult(All.RemoveAll(x => x.Scope == scope && x.RoomName == roomName) > 0);
-    public Task<IReadOnlyList<RoomEntry>> ListAsync(RoomScope scope, CancellationToken ct) => Task.FromResult<IReadOnlyList<RoomEntry>>(All.Where(x => x.Scope == scope).ToList());
-    public Task<IReadOnlyList<RoomEntry>> ListForEnvAsync(string projectId, string env, CancellationToken ct) => Task.FromResult<IReadOnlyList<RoomEntry>>(All.Where(x => x.ProjectId == projectId && x.Env == env).ToList());
-    public Task<RoomEntry?> GetAsync(RoomScope scope, string roomName, CancellationToken ct) => Task.FromResult(All.FirstOrDefault(x => x.Scope == scope && x.RoomName == roomName));
-}
-
-sealed class L7RoomGateways(RoomServerAck answer)
-{
-    public IRoomOperatorGateway Closer => PortProxy<IRoomOperatorGateway>.Over(this);
-    public IProcessStopGateway Stops => PortProxy<IProcessStopGateway>.Over(this);
     public readonly List<string> Stopped = [];
-    public Task<RoomServerAck> CloseRoomAsync(RoomScope scope, string instanceId, string roomName, TimeSpan waitTimeout, CancellationToken ct) => Task.FromResult(answer);
     public Task<bool> TryStopProcessAsync(RoomScope scope, string machineId, string roomName, string cause, CancellationToken ct)
     {
         Stopped.Add($"{machineId}/{roomName}/{cause}");
@@ -61,9 +34,8 @@ sealed class L7RoomGateways(RoomServerAck answer)
     }
 }
 
-sealed class L7WorldMaps
+sealed class L7WorldMaps : Fake<IWorldMapStore>
 {
-    public IWorldMapStore Port => PortProxy<IWorldMapStore>.Over(this);
     public readonly List<WorldMap> Rows = [];
     IEnumerable<WorldMap> Current => Rows.GroupBy(m => (m.ProjectId, m.Env, m.ExecutorSlug)).Select(g => g.MaxBy(m => m.Revision)!);
     public Task<WorldMap?> GetCurrentAsync(string projectId, string env, string executorSlug, CancellationToken ct) => Task.FromResult(Current.FirstOrDefault(m => m.ProjectId == projectId && m.Env == env && m.ExecutorSlug == executorSlug));
@@ -78,9 +50,8 @@ sealed class L7WorldMaps
     public Task<int> DeleteAsync(string projectId, string env, string executorSlug, CancellationToken ct) => Task.FromResult(Rows.RemoveAll(m => m.ProjectId == projectId && m.Env == env && m.ExecutorSlug == executorSlug) > 0 ? 1 : 0);
 }
 
-sealed class L7Slots
+sealed class L7Slots : Fake<IWorldSlotStore>
 {
-    public IWorldSlotStore Port => PortProxy<IWorldSlotStore>.Over(this);
     public readonly Dictionary<string, WorldSlot> Rows = [];
     public Task<IReadOnlyList<WorldSlot>> ListAsync(string projectId, string env, string executorSlug, CancellationToken ct)
         => Task.FromResult<IReadOnlyList<WorldSlot>>(Rows.Values.Where(s => s.ProjectId == projectId && s.Env == env && s.ExecutorSlug == executorSlug).OrderBy(s => s.ServerId).Select(Copy.Of).ToList());
@@ -101,7 +72,7 @@ sealed class L7Slots
     }
 }
 
-sealed class L7Launcher(L7Rooms rooms) : IPooledRoomLauncher
+sealed class L7Launcher(FakeRooms rooms) : IPooledRoomLauncher
 {
     public readonly List<(string Room, JsonElement? Attributes)> Placed = [];
     public Exception? Refuse;
@@ -127,9 +98,8 @@ sealed class L7Cluster : IClusterProvisioningSource
     public MachineRetirementMode MachineRetirement { get; set; } = MachineRetirementMode.Automatic;
 }
 
-sealed class L7Pools
+sealed class L7Pools : Fake<IMachinePoolStore>
 {
-    public IMachinePoolStore Port => PortProxy<IMachinePoolStore>.Over(this);
     public readonly Dictionary<string, MachinePool> Rows = [];
     Task<IReadOnlyList<MachinePool>> Where(Func<MachinePool, bool> f) => Task.FromResult<IReadOnlyList<MachinePool>>(Rows.Values.Where(f).Select(Copy.Of).ToList());
     public Task<MachinePool?> FindAsync(string projectId, string env, string executorSlug, string pop, CancellationToken ct) => Task.FromResult(Rows.Values.Where(p => p.ProjectId == projectId && p.Env == env && p.ExecutorSlug == executorSlug && p.Pop == pop).Select(Copy.Of).FirstOrDefault());
@@ -153,9 +123,8 @@ sealed class L7Pools
     public Task<bool> DeleteAsync(string poolId, CancellationToken ct) => Task.FromResult(Rows.Remove(poolId));
 }
 
-sealed class L7Machines
+sealed class L7Machines : Fake<IPoolMachineStore>
 {
-    public IPoolMachineStore Port => PortProxy<IPoolMachineStore>.Over(this);
     public readonly Dictionary<string, PoolMachine> Rows = [];
     PoolMachine Row(string id) => Rows[id];
     public Task InsertAsync(PoolMachine machine, CancellationToken ct) { Rows.Add(machine.Id, Copy.Of(machine)); return Task.CompletedTask; }
@@ -224,15 +193,6 @@ sealed class L7Dns : IMachineDnsRegistrar, IMachineReachabilityProbe
     }
     public Task UnregisterAsync(string poolId, string machineId, CancellationToken ct) { Names.Remove(machineId); return Task.CompletedTask; }
     public Task<bool> IsReachableAsync(string publicIp, CancellationToken ct) => Task.FromResult(true);
-}
-
-sealed class L7Deployments
-{
-    public IDeploymentRecordStore Port => PortProxy<IDeploymentRecordStore>.Over(this);
-    public readonly Dictionary<string, LaunchedDeployment> Rows = [];
-    public Task<LaunchedDeployment?> GetAsync(string deploymentId, CancellationToken ct) => Task.FromResult(Rows.GetValueOrDefault(deploymentId));
-    public Task MarkDeadAsync(string deploymentId, DateTimeOffset at, CancellationToken ct) { Rows[deploymentId] = Rows[deploymentId] with { State = DeploymentState.Dead, DeadAt = at }; return Task.CompletedTask; }
-    public Task<IReadOnlyList<string>> MarkProcessesDeadOnMachineAsync(string machineId, IReadOnlyCollection<string> keep, DateTimeOffset at, CancellationToken ct) => Task.FromResult<IReadOnlyList<string>>([]);
 }
 
 sealed class L7Certificates : IPoolCertificateStore, IPoolCertificateIssuer

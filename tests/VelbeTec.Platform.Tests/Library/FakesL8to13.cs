@@ -101,6 +101,23 @@ public sealed class FakeRooms : Fake<IRoomRegistry>
 {
     public List<RoomEntry> Rooms { get; } = [];
     public List<string> HeldClosing { get; } = [];
+    public RoomEntry Add(RoomScope s, string name, string? instance = null, string? machine = null, DateTimeOffset? registeredAt = null)
+    {
+        var r = new RoomEntry { ProjectId = s.ProjectId, Env = s.Env, FunctionSlug = s.FunctionSlug, RoomName = name, InstanceId = instance, MachineId = machine, RegisteredAt = registeredAt };
+        Rooms.Add(r);
+        return r;
+    }
+    public Task<bool> MarkClosingAsync(RoomScope scope, string roomName, DateTimeOffset now, CancellationToken ct)
+    {
+        var r = Rooms.FirstOrDefault(x => x.Scope == scope && x.RoomName == roomName);
+        if (r is null || r.Closing) return Task.FromResult(false);
+        r.Closing = true;
+        r.ClosedAt = now;
+        return Task.FromResult(true);
+    }
+    public Task<bool> RemoveAsync(RoomScope scope, string roomName, CancellationToken ct) => Task.FromResult(Rooms.RemoveAll(x => x.Scope == scope && x.RoomName == roomName) > 0);
+    public Task<IReadOnlyList<RoomEntry>> ListForEnvAsync(string projectId, string env, CancellationToken ct) =>
+        Task.FromResult<IReadOnlyList<RoomEntry>>(Rooms.Where(x => x.ProjectId == projectId && x.Env == env).ToList());
     public Task<IReadOnlyList<RoomEntry>> ListAsync(RoomScope scope, CancellationToken ct) =>
         Task.FromResult<IReadOnlyList<RoomEntry>>(Rooms.Where(r => r.Scope == scope).ToList());
     public Task<RoomEntry?> GetAsync(RoomScope scope, string roomName, CancellationToken ct) =>
@@ -170,6 +187,8 @@ public sealed class FakeDeployments : Fake<IDeploymentRecordStore>
         return Task.CompletedTask;
     }
     public Task<LaunchedDeployment?> GetAsync(string deploymentId, CancellationToken ct) => Task.FromResult(Launches.GetValueOrDefault(deploymentId));
+    public Task MarkDeadAsync(string id, DateTimeOffset at, CancellationToken ct) => Record(Launches[id] with { State = DeploymentState.Dead, DeadAt = at });
+    public Task<IReadOnlyList<string>> MarkProcessesDeadOnMachineAsync(string machineId, IReadOnlyCollection<string> keep, DateTimeOffset at, CancellationToken ct) => Task.FromResult<IReadOnlyList<string>>([]);
     public Task MarkFailedAsync(string id, DateTimeOffset at, CancellationToken ct, OrchestratorFailureKind? kind, string? detail) =>
         Record(Launches[id] with { State = DeploymentState.Failed, DeadAt = at, FailureKind = kind, FailureDetail = detail });
 }
@@ -183,20 +202,6 @@ public sealed class FakeCredentials : ILaunchCredentialIssuer
 public sealed class FakeExecutorRuns(string? run) : IRoomExecutorRunLookup
 {
     public Task<string?> ResolveAsync(string projectId, string env, string functionSlug, CancellationToken ct) => Task.FromResult(run);
-}
-
-public sealed class FakePools : Fake<IMachinePoolStore>
-{
-    public List<MachinePool> Pools { get; } = [];
-    public Task<IReadOnlyList<MachinePool>> ListForExecutorAsync(string projectId, string env, string executorSlug, CancellationToken ct) =>
-        Task.FromResult<IReadOnlyList<MachinePool>>(Pools.Where(p => p.ProjectId == projectId && p.Env == env && p.ExecutorSlug == executorSlug).ToList());
-}
-
-public sealed class FakeMachines : Fake<IPoolMachineStore>
-{
-    public List<PoolMachine> Machines { get; } = [];
-    public Task<IReadOnlyList<PoolMachine>> ListForPoolAsync(string poolId, CancellationToken ct) =>
-        Task.FromResult<IReadOnlyList<PoolMachine>>(Machines.Where(m => m.PoolId == poolId).ToList());
 }
 
 /// <summary>Connected room hosts that answer each room-create ask through <see cref="Answer"/>.</summary>

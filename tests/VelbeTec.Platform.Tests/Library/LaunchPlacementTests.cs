@@ -4,6 +4,7 @@ using VelbeTec.Platform.Application.Matchmaking;
 using VelbeTec.Platform.Application.Matchmaking.Placement;
 using VelbeTec.Platform.Domain.Functions;
 using VelbeTec.Platform.Domain.Provisioning;
+using VelbeTec.Platform.Tests.Library.L1to7;
 using VelbeTec.Platform.Tests.Library.L8to13;
 
 namespace VelbeTec.Platform.Tests.Library;
@@ -17,8 +18,8 @@ public class LaunchPlacementTests
     /// <summary>One pool at "fra" with two machines in rotation (m1, m2) and one draining (m3), all connected.</summary>
     private sealed class Pool
     {
-        public readonly FakePools Pools = new();
-        public readonly FakeMachines Machines = new();
+        public readonly L7Pools Pools = new();
+        public readonly L7Machines Machines = new();
         public readonly FakeRooms Rooms = new();
         public readonly FakeRoomCreation Gateway = new();
         public readonly FakeDeployments Deployments = new();
@@ -26,14 +27,14 @@ public class LaunchPlacementTests
 
         public Pool(int roomsPerMachine = 2)
         {
-            Pools.Pools.Add(new MachinePool { Id = "pool_fra", ProjectId = "prj_1", Env = "prod", ExecutorSlug = "arena", RoomsPerMachine = roomsPerMachine, Region = "europe-west3", Pop = "fra", Phase = "ready" });
+            Pools.Rows.Add("pool_fra", new MachinePool { Id = "pool_fra", ProjectId = "prj_1", Env = "prod", ExecutorSlug = "arena", RoomsPerMachine = roomsPerMachine, Region = "europe-west3", Pop = "fra", Phase = "ready" });
             foreach (var (id, state) in new[] { ("m1", "in_rotation"), ("m2", "in_rotation"), ("m3", "draining") })
-                Machines.Machines.Add(new PoolMachine { Id = id, PoolId = "pool_fra", ProjectId = "prj_1", Env = "prod", State = state, ImageVersion = "1.4" });
+                Machines.Rows.Add(id, new PoolMachine { Id = id, PoolId = "pool_fra", ProjectId = "prj_1", Env = "prod", State = state, ImageVersion = "1.4" });
             Gateway.Connected.AddRange(["m1", "m2", "m3"]);
         }
 
         public void Room(string name, string instanceId, bool closing = false) =>
-            Rooms.Rooms.Add(new RoomEntry { ProjectId = "prj_1", Env = "prod", FunctionSlug = "arena", RoomName = name, InstanceId = instanceId, Closing = closing });
+            Rooms.Add(Scope, name, instanceId).Closing = closing;
 
         public PooledRoomLauncher Launcher(bool processStores = true) => new(Pools.Port, Machines.Port, Rooms.Port, Gateway.Port, TimeSpan.FromSeconds(2.5),
             processStores ? Deployments.Port : null, processStores ? new FakeCredentials() : null, now: () => Now);
@@ -137,10 +138,10 @@ public class LaunchPlacementTests
         Task<DomainException> Refusal(Pool p, string? region = null) => Refused(() => p.PlaceAsync(region: region));
 
         var none = new Pool();
-        none.Pools.Pools.Clear();
+        none.Pools.Rows.Clear();
         Assert.Equal("room_host_unavailable", (await Refusal(none)).Code);
         var destroying = new Pool();
-        destroying.Pools.Pools[0].Phase = "destroying";
+        destroying.Pools.Rows["pool_fra"].Phase = "destroying";
         Assert.Contains("being destroyed", (await Refusal(destroying)).Detail);
         Assert.Equal("region_unavailable", (await Refusal(new Pool(), region: "iad")).Code);
 

@@ -4,6 +4,7 @@ using VelbeTec.Platform.Application.Matchmaking;
 using VelbeTec.Platform.Application.Provisioning;
 using VelbeTec.Platform.Domain.Provisioning;
 using VelbeTec.Platform.Tests.Library.L1to7;
+using VelbeTec.Platform.Tests.Library.L8to13;
 
 namespace VelbeTec.Platform.Tests.Library;
 
@@ -16,7 +17,7 @@ public class ProvisioningTests
 
     readonly L7Pools _pools = new();
     readonly L7Machines _machines = new();
-    readonly L7Rooms _rooms = new();
+    readonly FakeRooms _rooms = new();
     readonly L7Cluster _cluster = new();
     readonly L7Provider _provider = new();
     readonly L7Dns _dns = new();
@@ -25,7 +26,7 @@ public class ProvisioningTests
     MachinePoolService Pools() => new(_pools.Port, _machines.Port, _rooms.Port, _cluster, now: () => T0,
         providers: new MachineProviderRegistry([_provider]));
 
-    MachinePoolReconciler Reconciler(MachineRetirementMode mode = MachineRetirementMode.Automatic, L7Deployments? deployments = null)
+    MachinePoolReconciler Reconciler(MachineRetirementMode mode = MachineRetirementMode.Automatic, FakeDeployments? deployments = null)
         => new(_pools.Port, _machines.Port, _rooms.Port, new MachineProviderRegistry([_provider]), reachability: _dns, dns: _dns,
                retirement: mode, deployments: deployments?.Port);
 
@@ -66,7 +67,7 @@ public class ProvisioningTests
         _rooms.Add(new RoomScope("prj_1", "dev", "arena"), "r1", machine: m.Id);
         Assert.Equal("pool_in_use", (await Assert.ThrowsAsync<DomainException>(() => Pools().DestroyAsync("prj_1", "dev", "arena", "fra-1", Op, null, default))).Code);
 
-        _rooms.All.Clear();
+        _rooms.Rooms.Clear();
         _cluster.MachineRetirement = MachineRetirementMode.Manual;
         await Assert.ThrowsAsync<DomainException>(() => Pools().DestroyAsync("prj_1", "dev", "arena", "fra-1", Op, null, default));
         _cluster.MachineRetirement = MachineRetirementMode.Automatic;
@@ -189,19 +190,19 @@ public class ProvisioningTests
         var booted = Machine(pool, "in_rotation", "i-1");
         var never = Machine(pool, "requested");
         _provider.Instances["i-1"] = (pool.Id, booted.Id, "10.0.0.1");
-        var records = new L7Deployments();
+        var records = new FakeDeployments();
         foreach (var (m, state) in new[] { (booted, DeploymentState.Registered), (never, DeploymentState.Launched) })
-            records.Rows[m.Id] = new("prj_1", "dev", "arena", m.Id, null, "eu-central", state, LaunchOrigin.Server, T0, null, null, "platform-pooled");
+            records.Launches[m.Id] = new("prj_1", "dev", "arena", m.Id, null, "eu-central", state, LaunchOrigin.Server, T0, null, null, "platform-pooled");
         _rooms.Add(new RoomScope("prj_1", "dev", "arena"), "r1", machine: booted.Id);
         _pools.Rows[pool.Id].Phase = "destroying";
 
         var rec = Reconciler(deployments: records);
         await rec.ReconcileAllAsync(T0, default);
 
-        Assert.Empty(_rooms.All);
+        Assert.Empty(_rooms.Rooms);
         Assert.Contains("i-1", _provider.Destroyed);
         Assert.Empty(_provider.Instances);
-        Assert.All(records.Rows.Values, r => Assert.Equal(DeploymentState.Dead, r.State));
+        Assert.All(records.Launches.Values, r => Assert.Equal(DeploymentState.Dead, r.State));
         Assert.False(_pools.Rows.ContainsKey(pool.Id));
     }
 

@@ -22,7 +22,7 @@ public class RoomOperatorTests
 
         public World Room(string name, string? instanceId, bool open = true, params string[] players)
         {
-            Rooms.Rooms.Add(new RoomEntry { ProjectId = "prj_1", Env = "prod", FunctionSlug = "arena", RoomName = name, InstanceId = instanceId, Open = open });
+            Rooms.Add(Scope, name, instanceId).Open = open;
             foreach (var p in players) Seats.Seats.Add(new RoomParticipant { ProjectId = "prj_1", Env = "prod", FunctionSlug = "arena", RoomName = name, PlayerId = p });
             return this;
         }

@@ -18,15 +18,15 @@ public class WorldMapTests
 
     readonly L7WorldMaps _maps = new();
     readonly L7Slots _slots = new();
-    readonly L7Rooms _rooms = new();
+    readonly FakeRooms _rooms = new();
     readonly L7Launcher _launcher;
     DateTime _now = T0;
 
     public WorldMapTests() => _launcher = new L7Launcher(_rooms);
 
     WorldMapService Service(WorldRoomCloser? closer = null) => new(_maps.Port, _slots.Port, _rooms.Port,
-        PortProxy<ICloudFunctionStore>.Over(new L7Functions(new CloudFunction { Id = "fn_1", ProjectId = "prj_1", Env = "dev", Kind = "game_server", Slug = "arena" },
-                                                       new CloudFunction { Id = "fn_2", ProjectId = "prj_1", Env = "dev", Kind = "cloud_function", Slug = "score" })),
+        new L7Functions(new CloudFunction { Id = "fn_1", ProjectId = "prj_1", Env = "dev", Kind = "game_server", Slug = "arena" },
+                        new CloudFunction { Id = "fn_2", ProjectId = "prj_1", Env = "dev", Kind = "cloud_function", Slug = "score" }).Port,
         Grace, () => _now, closer);
 
     WorldMapReconciler Reconciler(WorldRoomCloser? closer = null) => new(_maps.Port, _slots.Port, _rooms.Port, _launcher, Grace, closer: closer);
@@ -75,7 +75,7 @@ public class WorldMapTests
         await rec.ReconcileAllAsync(_now, default);
         Assert.Equal(3, _launcher.Placed.Count);
         Assert.Equal("west", WorldMapReconciler.ServerIdOfRoomName(_launcher.Placed[2].Room));
-        Assert.True(_rooms.All.Single(r => r.RoomName == westRoom).Closing);
+        Assert.True(_rooms.Rooms.Single(r => r.RoomName == westRoom).Closing);
     }
 
     [Fact]
@@ -117,8 +117,8 @@ public class WorldMapTests
     [InlineData(RoomServerAck.NotSupported, 1)]
     public async Task Deleting_a_map_closes_its_rooms_and_stops_a_process_whose_server_did_not_confirm(RoomServerAck ack, int stops)
     {
-        var gateways = new L7RoomGateways(ack);
-        var closer = new WorldRoomCloser(_rooms.Port, gateways.Closer, gateways.Stops);
+        var stopGateway = new L7Stops();
+        var closer = new WorldRoomCloser(_rooms.Port, new FakeOperatorGateway { Ack = ack }, stopGateway.Port);
         var svc = Service(closer);
         await svc.PutAsync("prj_1", "dev", "fn_1", new([new("a", null)]), Op, default);
         _launcher.Register = false;
@@ -127,7 +127,7 @@ public class WorldMapTests
 
         Assert.True(await svc.DeleteAsync("prj_1", "dev", "fn_1", default));
         Assert.True(room.Closing);
-        Assert.Equal(stops, gateways.Stopped.Count);
+        Assert.Equal(stops, stopGateway.Stopped.Count);
         Assert.Empty(_slots.Rows);
         Assert.False(await svc.DeleteAsync("prj_1", "dev", "fn_1", default));
         // A room already closing belongs to another close.

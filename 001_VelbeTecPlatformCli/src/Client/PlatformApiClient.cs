@@ -544,7 +544,8 @@ public sealed class PlatformApiClient
         using var doc = JsonDocument.Parse(body);
         // Accepts both shapes: a wrapper object with a "data" array, or a bare array at the root.
         // Any other root shape is passed straight to the deserializer as is.
-        var arr = doc.RootElement.TryGetProperty("data", out var data) ? data : doc.RootElement;
+        var arr = doc.RootElement.ValueKind == JsonValueKind.Object
+            && doc.RootElement.TryGetProperty("data", out var data) ? data : doc.RootElement;
         // A JSON null array deserializes to null and is replaced with an empty list.
         return JsonSerializer.Deserialize<List<CliMachinePoolDto>>(arr, JsonOptions) ?? [];
     }

@@ -329,6 +329,8 @@ public static class DeployBundler
                 {
                     // Already inside the source tree -- it is bundled anyway, so source text that points at it still resolves.
                     stagedByOriginal[resolved] = Path.Combine(stageDir, Path.GetRelativePath(sourceFull, resolved));
+                    // Its own references are followed too, so shared projects it drags in are vendored.
+                    if (File.Exists(resolved) && staged.Add(resolved)) frontier.Enqueue((resolved, depth + 1));
                     continue;
                 }
 

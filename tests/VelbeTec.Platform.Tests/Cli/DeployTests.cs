@@ -25,11 +25,20 @@ public class DeployTests(StandIn api)
         var dir = await api.LoginAsync();
         var src = await InitAsync(dir, "dep-live", "--kind", "cloud_function", "--dir", Path.Combine(dir, "src"));
         string[] deploy = ["fn", "deploy", "--slug", "dep-live", "--kind", "cloud_function", "--src", src];
+        // An in-tree project's reference out of the source tree is vendored like the root's own.
+        Directory.CreateDirectory(Path.Combine(src, "Lib"));
+        Directory.CreateDirectory(Path.Combine(dir, "Shared"));
+        File.WriteAllText(Path.Combine(dir, "Shared", "Shared.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\" />");
+        File.WriteAllText(Path.Combine(src, "Lib", "Lib.csproj"),
+            "<Project Sdk=\"Microsoft.NET.Sdk\"><ItemGroup><ProjectReference Include=\"../../Shared/Shared.csproj\" /></ItemGroup></Project>");
+        var csproj = Directory.GetFiles(src, "*.csproj").Single();
+        File.WriteAllText(csproj, File.ReadAllText(csproj).Replace("</Project>", "<ItemGroup><ProjectReference Include=\"Lib/Lib.csproj\" /></ItemGroup></Project>"));
 
         var dry = await StandIn.JsonAsync(dir, [.. deploy, "--dry-run"]);
         Assert.Equal(0, dry.Exit);
         Assert.True(dry.Json!.Value.GetProperty("dryRun").GetBoolean());
         Assert.Equal("VelbeTec.Sdk", dry.Json.Value.GetProperty("packages")[0].GetProperty("id").GetString());
+        Assert.Equal("Shared", dry.Json.Value.GetProperty("vendoredProjects").EnumerateArray().Single().GetString());
         Assert.Null(await FunctionAsync(dir, "dep-live"));
 
         var run = await StandIn.JsonAsync(dir, [.. deploy, "--tag", "ver2"]);

@@ -107,16 +107,41 @@ public static class SolutionItems
             return;
         }
 
+        var rows = new System.Text.StringBuilder();
+        foreach (var file in missing)
+        {
+            rows.Append("\t\t").Append(file).Append(" = ").AppendLine(file);
+        }
+
+        var existing = original.IndexOf("Project(\"" + SolutionFolderTypeGuid + "\") = \"Solution Items\",", StringComparison.OrdinalIgnoreCase);
+        var existingEnd = existing < 0 ? -1 : original.IndexOf("\nEndProject", existing, StringComparison.Ordinal);
+        if (existingEnd >= 0)
+        {
+            var itemsSection = original.IndexOf("ProjectSection(SolutionItems) = preProject", existing, StringComparison.Ordinal);
+            int insertAt;
+            string inserted;
+            if (itemsSection >= 0 && itemsSection < existingEnd)
+            {
+                insertAt = original.IndexOf('\n', itemsSection) + 1;
+                inserted = rows.ToString();
+            }
+            else
+            {
+                insertAt = existingEnd + 1;
+                inserted = "\tProjectSection(SolutionItems) = preProject" + Environment.NewLine + rows + "\tEndProjectSection" + Environment.NewLine;
+            }
+
+            File.WriteAllText(solutionPath, original[..insertAt] + inserted + original[insertAt..]);
+            return;
+        }
+
         var section = new System.Text.StringBuilder();
-        // Each run with missing files appends a fresh Solution Items project with a new GUID
-        // rather than extending an existing one.
+        // When the solution has no Solution Items project yet, a fresh one with a new GUID is
+        // appended.
         section.Append("Project(\"").Append(SolutionFolderTypeGuid).Append("\") = \"Solution Items\", \"Solution Items\", \"")
             .Append(Guid.NewGuid().ToString("B").ToUpperInvariant()).AppendLine("\"");
         section.AppendLine("\tProjectSection(SolutionItems) = preProject");
-        foreach (var file in missing)
-        {
-            section.Append("\t\t").Append(file).Append(" = ").AppendLine(file);
-        }
+        section.Append(rows);
 
         section.AppendLine("\tEndProjectSection");
         section.AppendLine("EndProject");

@@ -110,12 +110,12 @@ public static class HealthReadModels
             }
             else
             {
-                // Any other status only fills an empty result, so the first one seen is kept and a
+                // Any other status counts as green and only fills an empty result, so a
                 // later yellow still replaces it.
-                worst ??= status;
+                worst ??= "green";
             }
         }
 
-        return worst!;
+        return worst ?? "green";
     }
 }

@@ -31,6 +31,9 @@ public class HealthTests
         ], T0);
         Assert.Equal(("yellow", "api"), (current.Overall, current.Items[0].System));
         Assert.Equal("red", HealthReadModels.ToCurrentModel([new("eu", "x", "green", "green", null, T0, 1), new("eu", "y", "red", "green", null, T0, 900)], T0).Overall);
+        // A stale or missing row counts as green, so the overall view stays a color, also with no rows.
+        Assert.Equal("green", HealthReadModels.ToCurrentModel([new("eu", "a", "stale", "green", null, T0, 900), new("eu", "b", "green", "green", null, T0, 1)], T0).Overall);
+        Assert.Equal("green", HealthReadModels.ToCurrentModel([], T0).Overall);
     }
 
     [Fact]

@@ -107,10 +107,11 @@ public static class SchemaIdentifier
         // placeholder.
         if (value.Length == 0) value = "_";
         // A leading digit gets a '_' prefix, so "3d model" becomes "_3d_model". The prefix counts
-        // toward the 63-character cap applied next.
+        // toward the 63-byte cap applied next.
         if (char.IsDigit(value[0])) value = "_" + value;
-        // Stop at the first 63 chars so a name PostgreSQL would truncate does not collide silently.
+        // Stop within the first 63 UTF-8 bytes so a name PostgreSQL would truncate does not collide silently.
         if (value.Length > MaxIdentifierLength) value = value[..MaxIdentifierLength];
+        while (Encoding.UTF8.GetByteCount(value) > MaxIdentifierLength) value = value[..^1];
         return value;
     }
 }

@@ -25,7 +25,7 @@ public class Player : VelbeTec.Platform.Domain.Common.Entity, VelbeTec.Platform.
     public string Status { get; set; } = StatusActive;
 
     /// <summary>Anonymous players are the Phase-1 baseline; graduate to "registered" when the game calls an auth op (design: <c>player-mgmt/design.md §1</c>).</summary>
-    public string Kind { get; set; } = KindRegistered;
+    public string Kind { get; set; } = KindAnonymous;
 
     /// <summary>Providers linked to this player, e.g. ["google","steam"].</summary>
     public List<string> Sso { get; set; } = [];

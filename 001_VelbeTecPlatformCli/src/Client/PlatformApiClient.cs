@@ -214,7 +214,7 @@ public sealed class PlatformApiClient
         await ThrowOnFailureAsync(resp, ct);
     }
 
-    // -- world-map (Phase 2c) ------------------------------------------------------------------
+    // -- world-map ------------------------------------------------------------------------------
     // The platform's function-config surface (context/design/world-map-distribution.md §2.2), env-scoped per
     // the shared convention. These read/write the SAME published blob the SDK fallback and the
     // edge runtime serve — there is one surface, not a CLI-shaped copy of it.

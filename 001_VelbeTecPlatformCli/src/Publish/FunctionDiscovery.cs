@@ -16,7 +16,7 @@ public sealed record LocalFunction(
 /// <summary>
 /// Finds the function manifests in a solution's source tree.
 ///
-/// The directory a manifest lives in is the source directory standing order #11 names ("platform.json directory"),
+/// The directory a manifest lives in is the source directory (the "platform.json directory"),
 /// and it is the directory bundled, validated, packed and deployed; the slug is the name the platform knows it by.
 ///
 /// Directories the build treats as build output (bin / obj) or vendored third-party code (node_modules) are skipped:

@@ -14,7 +14,7 @@ public static class PublishPlanner
 {
     /// <summary>The plan: functions already deployed are Updates, the rest are Creates; ordered by slug so the plan
     /// and its summary are identical across runs. <paramref name="only"/> (`--only`) restricts the plan to the named
-    /// slugs; naming a slug that is not here is a CliError rather than a silent no-op (standing order #13).</summary>
+    /// slugs; naming a slug that is not here is a CliError rather than a silent no-op.</summary>
     public static IReadOnlyList<PublishAction> Build(
         IReadOnlyList<LocalFunction> local, ISet<string> deployedSlugs, IReadOnlyList<string> only)
     {

@@ -23,7 +23,7 @@ public interface ICloudFunctionStore
     /// Prefer the env form whenever the caller knows the env.
     /// </summary>
     Task<CloudFunction?> FindBySlugAsync(string projectId, string slug, CancellationToken ct);
-    /// <summary>Per-env lookup used by the ingress hot path. Post Phase-7 slugs are unique per env, not per
+    /// <summary>Per-env lookup used by the ingress hot path. Slugs are unique per env, not per
     /// project, so the same slug can resolve to a different function in production vs. a PR pool.</summary>
     Task<CloudFunction?> FindBySlugEnvAsync(string projectId, string env, string slug, CancellationToken ct);
     /// <summary>
@@ -286,7 +286,7 @@ public interface IDataTriggerSource
 
 public interface IFunctionSecretsReader
 {
-    /// <summary>Hydrate one function for <paramref name="env"/>: delegate secret bindings + managed dispatcher env vars (post-Phase-6 every slug's env vars live in its project's Settings script).</summary>
+    /// <summary>Hydrate one function for <paramref name="env"/>: delegate secret bindings + managed dispatcher env vars (every slug's env vars live in its project's Settings script).</summary>
     Task<FunctionSecretsResponse> ReadForFunctionAsync(string functionId, string projectId, string env, CancellationToken ct);
 }
 

@@ -46,7 +46,7 @@ public sealed record CloudRunApplyResult(
     public static CloudRunApplyResult Rejected(string detail) => new(CloudRunApplyStatus.Rejected, Detail: detail);
 }
 
-/// <summary>#80 — a runtime-config patch (fields null = leave as-is).</summary>
+/// <summary>A runtime-config patch (fields null = leave as-is).</summary>
 public sealed record RuntimeConfigPatch(
     int? MemoryMb = null,
     int? TimeoutS = null,
@@ -54,7 +54,7 @@ public sealed record RuntimeConfigPatch(
     IReadOnlyList<CloudRunEnvEntry>? Env = null);
 
 /// <summary>
-/// One function env value for a patch (#80): a plain value, or a Secret Manager
+/// One function env value for a patch: a plain value, or a Secret Manager
 /// reference (<paramref name="SecretName"/> set → rendered as a valueFrom secret ref).
 /// </summary>
 public sealed record CloudRunEnvEntry(

@@ -54,7 +54,7 @@ public class CloudFunction : Entity, IProjectScoped
     public List<FunctionErrorAggregate> TopErrors { get; set; } = [];
     public ICollection<AlertRule> Alerts { get; set; } = [];
     /// <summary>Effective locally-verified runtime target, or null without an
-    /// active override — attribution-only (FR-13/FC-2/M4), never deploy gating.
+    /// active override — attribution-only (FR-13/FC-2), never deploy gating.
     /// Resolved in one batched pass from the project's LocalOverride collection.</summary>
     public LocalOverride? LocalOverride { get; set; }
     /// <summary>1:1 with <see cref="CurrentBuildId"/> — the artifact projection the
@@ -87,9 +87,9 @@ public class CloudFunction : Entity, IProjectScoped
     public int? MatchmakingMaxRooms { get; set; }
 
     /// <summary>Where this function's bundle dispatches execution — demux key for would-be duration
-    /// records (later milestone) and bills-correctly's cloud-vs-external split (docs/usage-and-cost-visibility.md).
-    /// cloud-run (every kind except game_server) | studio-external | platform-pooled. Renamed from the
-    /// PR 1 `HostingExecution` field — a function's process also still has a HostingMode (native|container).
+    /// records and bills-correctly's cloud-vs-external split (docs/usage-and-cost-visibility.md).
+    /// cloud-run (every kind except game_server) | studio-external | platform-pooled. A function's
+    /// process also still has a HostingMode (native|container).
     /// NEVER defaulted to cloud-run for a platform_pooled game_server: null is genuinely ambiguous until
     /// a manifest/config read happens (RC6.2's platform-pooled room config projection) — docs/usage-and-cost-visibility.md.</summary>
     public string? ExecutorRun { get; set; }

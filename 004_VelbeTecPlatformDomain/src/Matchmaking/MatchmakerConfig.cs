@@ -25,9 +25,9 @@ public sealed class MatchmakerConfig : Entity, IProjectScoped
     /// <summary>max_players_per_match sent to match-lobby on createLobby; falls back to the bound
     /// room type's capacity when null.</summary>
     public int? MaxPlayersPerMatch { get; set; }
-    /// <summary>M6 — admission_filter_json sent to match-lobby on createLobby.</summary>
+    /// <summary>admission_filter_json sent to match-lobby on createLobby.</summary>
     public string? AdmissionFilterJson { get; set; }
-    /// <summary>M7 — lobby_state_schema_ref sent on createLobby.</summary>
+    /// <summary>lobby_state_schema_ref sent on createLobby.</summary>
     public string? LobbyStateSchemaRef { get; set; }
 
     /// <summary>M8a — slug of the project-fn that decides a AHEAD man_vs_machine opponent. Resolved

@@ -24,7 +24,7 @@ public class Player : VelbeTec.Platform.Domain.Common.Entity, VelbeTec.Platform.
     /// </summary>
     public string Status { get; set; } = StatusActive;
 
-    /// <summary>Anonymous players are the Phase-1 baseline; graduate to "registered" when the game calls an auth op (design: <c>player-mgmt/design.md §1</c>).</summary>
+    /// <summary>Anonymous players are the baseline; graduate to "registered" when the game calls an auth op (design: <c>player-mgmt/design.md §1</c>).</summary>
     public string Kind { get; set; } = KindAnonymous;
 
     /// <summary>Providers linked to this player, e.g. ["google","steam"].</summary>
@@ -43,7 +43,7 @@ public class Player : VelbeTec.Platform.Domain.Common.Entity, VelbeTec.Platform.
     /// </summary>
     public PlayerModeration? Moderation { get; set; }
 
-    /// <summary>Denormalised from <see cref="PlayerSession.FingerprintHash"/> — the Phase-5 device-ban UI reads this;
+    /// <summary>Denormalised from <see cref="PlayerSession.FingerprintHash"/> — the device-ban UI reads this;
     /// null until the first sign-in that carries a fingerprint. Only ever the keyed hash the caller supplies.</summary>
     public string? LastFingerprintHash { get; set; }
 

@@ -1,7 +1,7 @@
 namespace VelbeTec.Platform.Domain.Provisioning;
 
 /// <summary>
-/// The <c>Machine</c> half of the lifecycle (design: <c>machine-pools/design.md §1</c>, <c>tasks.md §3.2</c>). Persisted as plain strings so a
+/// The <c>Machine</c> half of the lifecycle (design: <c>machine-pools/design.md §1</c>). Persisted as plain strings so a
 /// new state needs no data migration.
 ///
 /// Transitions enforced here: requested → booting → ready → in_rotation, and any of those → draining → dead. There is no

@@ -143,7 +143,7 @@ public static class StartupPhases
     public static bool IsReportedByTheMachine(string? phase) => phase is not null && Array.IndexOf(ReportedByTheMachine, phase) >= 0;
 }
 
-/// <summary>The <c>status</c> values a startup report and a machine turnup event each take (design: <c>machine-pools/design.md §3.1 step 8</c>, tasks.md 7.12).</summary>
+/// <summary>The <c>status</c> values a startup report and a machine turnup event each take (design: <c>machine-pools/design.md §3.1 step 8</c>).</summary>
 public static class StartupStatuses
 {
     public const string Ok = "ok";

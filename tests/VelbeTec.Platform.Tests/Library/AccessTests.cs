@@ -4,7 +4,7 @@ using VelbeTec.Platform.Application.Functions;
 using VelbeTec.Platform.Application.Organization;
 using VelbeTec.Platform.Application.Schemas;
 using VelbeTec.Platform.Domain.Organization;
-using VelbeTec.Platform.Tests.Library.L8to13;
+using VelbeTec.Platform.Tests.Library.Fakes;
 
 namespace VelbeTec.Platform.Tests.Library;
 

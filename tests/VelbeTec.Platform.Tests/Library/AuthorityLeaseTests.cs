@@ -1,5 +1,5 @@
 using VelbeTec.Platform.Application.StateAuthority;
-using VelbeTec.Platform.Tests.Library.L8to13;
+using VelbeTec.Platform.Tests.Library.Fakes;
 
 namespace VelbeTec.Platform.Tests.Library;
 

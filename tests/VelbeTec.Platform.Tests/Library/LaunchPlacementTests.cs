@@ -4,8 +4,7 @@ using VelbeTec.Platform.Application.Matchmaking;
 using VelbeTec.Platform.Application.Matchmaking.Placement;
 using VelbeTec.Platform.Domain.Functions;
 using VelbeTec.Platform.Domain.Provisioning;
-using VelbeTec.Platform.Tests.Library.L1to7;
-using VelbeTec.Platform.Tests.Library.L8to13;
+using VelbeTec.Platform.Tests.Library.Fakes;
 
 namespace VelbeTec.Platform.Tests.Library;
 
@@ -18,8 +17,8 @@ public class LaunchPlacementTests
     /// <summary>One pool at "fra" with two machines in rotation (m1, m2) and one draining (m3), all connected.</summary>
     private sealed class Pool
     {
-        public readonly L7Pools Pools = new();
-        public readonly L7Machines Machines = new();
+        public readonly FakePools Pools = new();
+        public readonly FakeMachines Machines = new();
         public readonly FakeRooms Rooms = new();
         public readonly FakeRoomCreation Gateway = new();
         public readonly FakeDeployments Deployments = new();

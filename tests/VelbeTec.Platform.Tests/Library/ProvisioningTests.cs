@@ -3,8 +3,7 @@ using VelbeTec.Platform.Application.Functions;
 using VelbeTec.Platform.Application.Matchmaking;
 using VelbeTec.Platform.Application.Provisioning;
 using VelbeTec.Platform.Domain.Provisioning;
-using VelbeTec.Platform.Tests.Library.L1to7;
-using VelbeTec.Platform.Tests.Library.L8to13;
+using VelbeTec.Platform.Tests.Library.Fakes;
 
 namespace VelbeTec.Platform.Tests.Library;
 
@@ -15,13 +14,13 @@ public class ProvisioningTests
     static readonly DateTime T0 = new(2026, 1, 5, 12, 0, 0, DateTimeKind.Utc);
     static readonly OperatorRef Op = new("usr_1", "Ops", "ops@example.com");
 
-    readonly L7Pools _pools = new();
-    readonly L7Machines _machines = new();
+    readonly FakePools _pools = new();
+    readonly FakeMachines _machines = new();
     readonly FakeRooms _rooms = new();
-    readonly L7Cluster _cluster = new();
-    readonly L7Provider _provider = new();
-    readonly L7Dns _dns = new();
-    readonly L7Certificates _certs = new();
+    readonly FakeCluster _cluster = new();
+    readonly FakeProvider _provider = new();
+    readonly FakeDns _dns = new();
+    readonly FakeCertificates _certs = new();
 
     MachinePoolService Pools() => new(_pools.Port, _machines.Port, _rooms.Port, _cluster, now: () => T0,
         providers: new MachineProviderRegistry([_provider]));
@@ -103,7 +102,7 @@ public class ProvisioningTests
     [Fact]
     public async Task The_image_gate_resolves_a_pushed_version_and_refuses_a_missing_or_foreign_build()
     {
-        var registry = new L7Images();
+        var registry = new FakeImages();
         registry.Tags.AddRange([new("arena", "v1", "sha256:a", ["amd64", "arm64"], 10, T0), new("arena", "arm", "sha256:b", ["arm64"], 10, T0)]);
         var gate = new ImageVersionGate(registry);
         Assert.Equal("sha256:a", await gate.EnsureUsableAsync("prj_1", "hetzner", "arena", "v1", default));
@@ -244,7 +243,7 @@ public class ProvisioningTests
         var m = Machine(pool, "booting", "i-1");
         var reports = new MachineStartupReportService(_machines.Port, now: () => T0);
         var tls = new MachineTlsMaterialService(_machines.Port, _pools.Port, _certs, "Pools.Example.", () => T0);
-        var creds = new MachineImageCredentialService(_machines.Port, _pools.Port, new L7Images());
+        var creds = new MachineImageCredentialService(_machines.Port, _pools.Port, new FakeImages());
 
         await reports.RecordAsync("prj_1", "dev", m.Id, new("docker", "ok", Detail: new string('x', 5000)), default);
         Assert.Equal(4096, _machines.Rows[m.Id].StartupReports.Single().Detail!.Length);
@@ -267,7 +266,7 @@ public class ProvisioningTests
     public async Task Server_images_list_with_usage_and_a_tag_in_use_is_never_deleted()
     {
         var pool = await PutPool(1);
-        var registry = new L7Images();
+        var registry = new FakeImages();
         registry.Tags.AddRange(
         [
             new("arena", "v1", "sha256:a", ["amd64"], 10, T0), new("arena", "latest", "sha256:b", ["amd64", "arm64"], 10, T0.AddHours(1)),
@@ -297,7 +296,7 @@ public class ProvisioningTests
         _pools.Rows[pool.Id].ImageDigest = "sha256:pinned";
         var m = Machine(pool, "in_rotation", "i-1");
         m.Processes = [new() { DeploymentId = "d1", ImageVersion = "old-proc" }];
-        var registry = new L7Images();
+        var registry = new FakeImages();
         string[] oldestFirst = ["old-proc", "old-a", "old-b", "old-pinned", "v1", "new"];
         for (var i = 0; i < oldestFirst.Length; i++)
             registry.Tags.Add(new("arena", oldestFirst[i], oldestFirst[i] switch { "old-a" or "old-b" => "sha256:ab", "old-pinned" => "sha256:pinned", _ => "sha256:" + i }, ["amd64"], 1, T0.AddHours(i)));

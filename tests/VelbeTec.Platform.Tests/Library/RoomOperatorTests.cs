@@ -2,7 +2,7 @@ using System.Text.Json;
 using VelbeTec.Platform.Application.Common;
 using VelbeTec.Platform.Application.Functions;
 using VelbeTec.Platform.Application.Matchmaking;
-using VelbeTec.Platform.Tests.Library.L8to13;
+using VelbeTec.Platform.Tests.Library.Fakes;
 
 namespace VelbeTec.Platform.Tests.Library;
 

@@ -3,8 +3,7 @@ using VelbeTec.Platform.Application.Functions;
 using VelbeTec.Platform.Application.Matchmaking;
 using VelbeTec.Platform.Application.WorldMaps;
 using VelbeTec.Platform.Domain.Functions;
-using VelbeTec.Platform.Tests.Library.L1to7;
-using VelbeTec.Platform.Tests.Library.L8to13;
+using VelbeTec.Platform.Tests.Library.Fakes;
 
 namespace VelbeTec.Platform.Tests.Library;
 
@@ -16,16 +15,16 @@ public class WorldMapTests
     static readonly RoomScope Scope = new("prj_1", "dev", "arena");
     static readonly OperatorRef Op = new("usr_1", "Ops", "ops@example.com");
 
-    readonly L7WorldMaps _maps = new();
-    readonly L7Slots _slots = new();
+    readonly FakeWorldMaps _maps = new();
+    readonly FakeSlots _slots = new();
     readonly FakeRooms _rooms = new();
-    readonly L7Launcher _launcher;
+    readonly FakeLauncher _launcher;
     DateTime _now = T0;
 
-    public WorldMapTests() => _launcher = new L7Launcher(_rooms);
+    public WorldMapTests() => _launcher = new FakeLauncher(_rooms);
 
     WorldMapService Service(WorldRoomCloser? closer = null) => new(_maps.Port, _slots.Port, _rooms.Port,
-        new L7Functions(new CloudFunction { Id = "fn_1", ProjectId = "prj_1", Env = "dev", Kind = "game_server", Slug = "arena" },
+        new FakeFunctions(new CloudFunction { Id = "fn_1", ProjectId = "prj_1", Env = "dev", Kind = "game_server", Slug = "arena" },
                         new CloudFunction { Id = "fn_2", ProjectId = "prj_1", Env = "dev", Kind = "cloud_function", Slug = "score" }).Port,
         Grace, () => _now, closer);
 
@@ -117,7 +116,7 @@ public class WorldMapTests
     [InlineData(RoomServerAck.NotSupported, 1)]
     public async Task Deleting_a_map_closes_its_rooms_and_stops_a_process_whose_server_did_not_confirm(RoomServerAck ack, int stops)
     {
-        var stopGateway = new L7Stops();
+        var stopGateway = new FakeStops();
         var closer = new WorldRoomCloser(_rooms.Port, new FakeOperatorGateway { Ack = ack }, stopGateway.Port);
         var svc = Service(closer);
         await svc.PutAsync("prj_1", "dev", "fn_1", new([new("a", null)]), Op, default);

@@ -7,11 +7,9 @@ using VelbeTec.Platform.Domain.Functions;
 using VelbeTec.Platform.Domain.Provisioning;
 using VelbeTec.Platform.Domain.WorldMaps;
 
-using VelbeTec.Platform.Tests.Library.L8to13;
+namespace VelbeTec.Platform.Tests.Library.Fakes;
 
-namespace VelbeTec.Platform.Tests.Library.L1to7;
-
-// Small in-memory ports for the L1-L7 tests. Stores hand out copies, as a database would, and
+// Small in-memory ports for the world-map, launch and machine-pool tests. Stores hand out copies, as a database would, and
 // version-fenced writes bump the version on the written object.
 
 static class Copy
@@ -19,12 +17,12 @@ static class Copy
     public static T Of<T>(T x) => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(x))!;
 }
 
-sealed class L7Functions(params CloudFunction[] fns) : Fake<ICloudFunctionStore>
+sealed class FakeFunctions(params CloudFunction[] fns) : Fake<ICloudFunctionStore>
 {
     public Task<CloudFunction?> FindAsync(string projectId, string functionId, CancellationToken ct) => Task.FromResult(fns.FirstOrDefault(f => f.ProjectId == projectId && f.Id == functionId));
 }
 
-sealed class L7Stops : Fake<IProcessStopGateway>
+sealed class FakeStops : Fake<IProcessStopGateway>
 {
     public readonly List<string> Stopped = [];
     public Task<bool> TryStopProcessAsync(RoomScope scope, string machineId, string roomName, string cause, CancellationToken ct)
@@ -34,7 +32,7 @@ sealed class L7Stops : Fake<IProcessStopGateway>
     }
 }
 
-sealed class L7WorldMaps : Fake<IWorldMapStore>
+sealed class FakeWorldMaps : Fake<IWorldMapStore>
 {
     public readonly List<WorldMap> Rows = [];
     IEnumerable<WorldMap> Current => Rows.GroupBy(m => (m.ProjectId, m.Env, m.ExecutorSlug)).Select(g => g.MaxBy(m => m.Revision)!);
@@ -50,7 +48,7 @@ sealed class L7WorldMaps : Fake<IWorldMapStore>
     public Task<int> DeleteAsync(string projectId, string env, string executorSlug, CancellationToken ct) => Task.FromResult(Rows.RemoveAll(m => m.ProjectId == projectId && m.Env == env && m.ExecutorSlug == executorSlug) > 0 ? 1 : 0);
 }
 
-sealed class L7Slots : Fake<IWorldSlotStore>
+sealed class FakeSlots : Fake<IWorldSlotStore>
 {
     public readonly Dictionary<string, WorldSlot> Rows = [];
     public Task<IReadOnlyList<WorldSlot>> ListAsync(string projectId, string env, string executorSlug, CancellationToken ct)
@@ -72,7 +70,7 @@ sealed class L7Slots : Fake<IWorldSlotStore>
     }
 }
 
-sealed class L7Launcher(FakeRooms rooms) : IPooledRoomLauncher
+sealed class FakeLauncher(FakeRooms rooms) : IPooledRoomLauncher
 {
     public readonly List<(string Room, JsonElement? Attributes)> Placed = [];
     public Exception? Refuse;
@@ -87,7 +85,7 @@ sealed class L7Launcher(FakeRooms rooms) : IPooledRoomLauncher
     }
 }
 
-sealed class L7Cluster : IClusterProvisioningSource
+sealed class FakeCluster : IClusterProvisioningSource
 {
     public string? Region { get; set; } = "eu-central";
     public string Pop { get; set; } = "fra-1";
@@ -98,7 +96,7 @@ sealed class L7Cluster : IClusterProvisioningSource
     public MachineRetirementMode MachineRetirement { get; set; } = MachineRetirementMode.Automatic;
 }
 
-sealed class L7Pools : Fake<IMachinePoolStore>
+sealed class FakePools : Fake<IMachinePoolStore>
 {
     public readonly Dictionary<string, MachinePool> Rows = [];
     Task<IReadOnlyList<MachinePool>> Where(Func<MachinePool, bool> f) => Task.FromResult<IReadOnlyList<MachinePool>>(Rows.Values.Where(f).Select(Copy.Of).ToList());
@@ -123,7 +121,7 @@ sealed class L7Pools : Fake<IMachinePoolStore>
     public Task<bool> DeleteAsync(string poolId, CancellationToken ct) => Task.FromResult(Rows.Remove(poolId));
 }
 
-sealed class L7Machines : Fake<IPoolMachineStore>
+sealed class FakeMachines : Fake<IPoolMachineStore>
 {
     public readonly Dictionary<string, PoolMachine> Rows = [];
     PoolMachine Row(string id) => Rows[id];
@@ -146,7 +144,7 @@ sealed class L7Machines : Fake<IPoolMachineStore>
     public Task<IReadOnlyList<PoolMachine>> ListLiveByProviderMachineIdAsync(string providerMachineId, CancellationToken ct) => Task.FromResult<IReadOnlyList<PoolMachine>>(Rows.Values.Where(m => m.ProviderMachineId == providerMachineId && MachineStates.IsLive(m.State)).Select(Copy.Of).ToList());
 }
 
-sealed class L7Provider(string name = "in-memory") : IMachineProvider
+sealed class FakeProvider(string name = "in-memory") : IMachineProvider
 {
     public readonly Dictionary<string, (string Pool, string Machine, string Ip)> Instances = [];
     public readonly List<string> Destroyed = [];
@@ -180,7 +178,7 @@ sealed class L7Provider(string name = "in-memory") : IMachineProvider
     }
 }
 
-sealed class L7Dns : IMachineDnsRegistrar, IMachineReachabilityProbe
+sealed class FakeDns : IMachineDnsRegistrar, IMachineReachabilityProbe
 {
     public readonly Dictionary<string, string> Names = [];
     public bool Fail;
@@ -195,7 +193,7 @@ sealed class L7Dns : IMachineDnsRegistrar, IMachineReachabilityProbe
     public Task<bool> IsReachableAsync(string publicIp, CancellationToken ct) => Task.FromResult(true);
 }
 
-sealed class L7Certificates : IPoolCertificateStore, IPoolCertificateIssuer
+sealed class FakeCertificates : IPoolCertificateStore, IPoolCertificateIssuer
 {
     public readonly Dictionary<string, PoolCertificateRecord> Rows = [];
     public Exception? IssueFails;
@@ -222,7 +220,7 @@ sealed class L7Certificates : IPoolCertificateStore, IPoolCertificateIssuer
     }
 }
 
-sealed class L7Images : IServerImageRegistry
+sealed class FakeImages : IServerImageRegistry
 {
     public readonly List<ServerImageTagInfo> Tags = [];
     public readonly List<string> Deleted = [];

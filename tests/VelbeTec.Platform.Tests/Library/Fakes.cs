@@ -12,7 +12,7 @@ using VelbeTec.Platform.Domain.Functions;
 using VelbeTec.Platform.Domain.Organization;
 using VelbeTec.Platform.Domain.Provisioning;
 
-namespace VelbeTec.Platform.Tests.Library.L8to13;
+namespace VelbeTec.Platform.Tests.Library.Fakes;
 
 /// <summary>
 /// A port handed to the code under test: each call goes to the fake's public method of the same name and

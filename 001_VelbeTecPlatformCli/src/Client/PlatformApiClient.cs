@@ -227,9 +227,8 @@ public sealed class PlatformApiClient
         req.Headers.Add("X-Env", env);
         using var resp = await _http.SendAsync(req, ct);
         await ThrowOnFailureAsync(resp, ct);
-        // JsonElement is a struct, so the null-forgiving operator here changes nothing; a JSON
-        // null body comes back as an element of kind Null.
-        return (await resp.Content.ReadFromJsonAsync<JsonElement>(JsonOptions, ct))!;
+        // A JSON null body comes back as an element of kind Null.
+        return await resp.Content.ReadFromJsonAsync<JsonElement>(JsonOptions, ct);
     }
 
     /// <summary>The function's world-map, parsed (manifest + versionHash + activeContentHash), or

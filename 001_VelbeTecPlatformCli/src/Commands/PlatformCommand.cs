@@ -23,7 +23,7 @@ internal static class PlatformCommandTestHooks
 
 /// <summary>
 /// Base for every platform-control-plane command: loads <see cref="CliConfig"/>, enforces login
-/// (env-key or session per command), writes the global error shape on <see cref="PlatformApiException"/>
+/// (env-key or session per command), writes the global error shape on <see cref="CliError"/>
 /// and other failures, and gives subcommands a <see cref="CreateClient"/> factory.
 /// </summary>
 public abstract class PlatformCommand<TSettings> : AsyncCommand<TSettings>

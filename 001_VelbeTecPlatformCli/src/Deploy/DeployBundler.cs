@@ -36,7 +36,7 @@ public static class DeployBundler
     {
         // This stays null until staging returns, so the finally block only deletes a directory
         // that staging handed back.
-        var stagedDir = (string?)null;
+        string? stagedDir = null;
         try
         {
             // The manifest must already be readable here -- otherwise the operator would learn what ships

@@ -135,7 +135,7 @@ public static class CsprojPackageReferences
     // SDK-side project names that are not package ids. Used as a PackageReference id they are rejected; references
     // to the PLATFORM sdk project must instead appear as ProjectReference and are recognised by IsPlatformSdkProjectReference.
     private static readonly string[] PlatformSdkProjectNamesUsedAsPackageIds = { "Platform.Sdk" };
-    private static readonly string[] PlatformSdkProjectNamePrefixes = { $"{PlatformSdkProjectPrefix}" };
+    private static readonly string[] PlatformSdkProjectNamePrefixes = { PlatformSdkProjectPrefix };
 
     /// <summary>
     /// Gathers the package reference list from the packed declaring project(s): every <c>PackageReference</c> carrying an <c>Include</c> (or

@@ -1,6 +1,7 @@
 namespace VelbeTec.Platform.Cli.Publish;
 
 using System.Text.RegularExpressions;
+using VelbeTec.Platform.Application.Functions;
 
 /// <summary>
 /// Whether a project slug has the shape a service name needs: 3 to 50 lowercase letters, digits and single dashes,
@@ -19,14 +20,14 @@ internal static class SlugShape
             return "is empty.";
         }
 
-        if (slug.Length < 3)
+        if (slug.Length < FunctionSlug.MinLength)
         {
-            return $"is too short ({slug.Length} chars; need at least 3).";
+            return $"is too short ({slug.Length} chars; need at least {FunctionSlug.MinLength}).";
         }
 
-        if (slug.Length > 50)
+        if (slug.Length > FunctionSlug.MaxLength)
         {
-            return $"is too long ({slug.Length} chars; max 50).";
+            return $"is too long ({slug.Length} chars; max {FunctionSlug.MaxLength}).";
         }
 
         // Underscores, uppercase and spaces are caught before the general character check so that

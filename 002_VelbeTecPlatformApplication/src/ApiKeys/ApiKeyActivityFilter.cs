@@ -1,4 +1,5 @@
 using System;
+using VelbeTec.Platform.Application.Common;
 
 namespace VelbeTec.Platform.Application.ApiKeys;
 
@@ -12,4 +13,4 @@ public sealed record ApiKeyActivityFilter(
     DateTime? Since,
     DateTime? Until,
     string? Cursor,
-    int Limit = 50);
+    int Limit = PageLimit.Default);

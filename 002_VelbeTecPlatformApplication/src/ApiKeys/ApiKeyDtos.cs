@@ -27,7 +27,7 @@ public sealed record ApiKeyRenameRequest(string Name);
 /// Every filter is nullable, and Limit falls back to 50 when omitted.
 /// </summary>
 public sealed record ApiKeysFilter(
-    string? Status, string? Type, string? Q, string? Sort, string? Cursor, int Limit = 50);
+    string? Status, string? Type, string? Q, string? Sort, string? Cursor, int Limit = PageLimit.Default);
 
 public sealed record ApiKeyActivityEntryDto(
     string Id, DateTime At, UserRefDto Actor, string Verb, string KeyId, string KeyName);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text.Json;
+using VelbeTec.Platform.Application.Common;
 namespace VelbeTec.Platform.Application.AuditLog;
 #pragma warning disable CS1591
 public sealed record AuditContextDto(
@@ -22,7 +23,7 @@ public sealed record AuditLogFilter(
     DateTime? To,
     string? Q,
     string? Cursor,
-    int Limit = 50);
+    int Limit = PageLimit.Default);
 
 public sealed record AuditActorDto(string Id, string Email, string Name);
 /// <summary>

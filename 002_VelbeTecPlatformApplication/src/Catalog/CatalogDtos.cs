@@ -20,7 +20,7 @@ public sealed record ItemAnalyticsDto(
 /// </summary>
 public sealed record CatalogItemFilter(
     string? Status, string? LinkState, string? Platform, string? Q,
-    string? Sort, string? Cursor, int Limit = 50);
+    string? Sort, string? Cursor, int Limit = PageLimit.Default);
 
 public sealed record BulkSyncRequest(IReadOnlyList<string> Ids, IReadOnlyList<string> Platforms);
 public sealed record BulkDeleteRequest(IReadOnlyList<string> Ids);

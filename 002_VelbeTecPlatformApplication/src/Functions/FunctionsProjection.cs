@@ -1,3 +1,5 @@
+using VelbeTec.Platform.Application.Common;
+
 namespace VelbeTec.Platform.Application.Functions;
 
 /// <summary>
@@ -19,4 +21,4 @@ public sealed record FunctionsFilter(
     string? Kind,
     string? Q,
     string? Cursor,
-    int Limit = 50);
+    int Limit = PageLimit.Default);

@@ -1,3 +1,5 @@
+using VelbeTec.Platform.Application.Common;
+
 namespace VelbeTec.Platform.Application.Functions;
 
 /// <summary>Filter for listing invocations. Matches the console playground's URL surface
@@ -11,4 +13,4 @@ public sealed record InvocationsFilter(
     DateTime? To,
     string? TriggerType,
     string? Cursor,
-    int Limit = 50);
+    int Limit = PageLimit.Default);

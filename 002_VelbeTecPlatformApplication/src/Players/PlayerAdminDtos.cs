@@ -5,7 +5,7 @@ namespace VelbeTec.Platform.Application.Players;
 /// <summary>
 /// Filter for the link-conflicts queue. <paramref name="Limit"/> defaults to 50.
 /// </summary>
-public sealed record PlayerLinkConflictsFilter(string? Status, string? Provider, string? Cursor, int Limit = 50);
+public sealed record PlayerLinkConflictsFilter(string? Status, string? Provider, string? Cursor, int Limit = PageLimit.Default);
 
 /// <summary>
 /// Resolve an open link conflict. <paramref name="Resolution"/> is "set_active" (promote the minted row to Active) or "revoke"
@@ -32,7 +32,7 @@ public sealed record PlayerEventDto(
 /// <paramref name="Since"/>/<paramref name="Until"/> clip the stream to a time window; <paramref name="Cursor"/> is the
 /// opaque paging cursor.
 /// </summary>
-public sealed record PlayerEventsFilter(string? Target, string? Action, DateTime? Since, DateTime? Until, string? Cursor, int Limit = 50);
+public sealed record PlayerEventsFilter(string? Target, string? Action, DateTime? Since, DateTime? Until, string? Cursor, int Limit = PageLimit.Default);
 
 /// <summary>
 /// A session as the cross-user admin view sees it. <paramref name="Provider"/> is null for native sessions.

@@ -21,7 +21,7 @@ public sealed record PlayerSummaryDto(
     string? MergedIntoPlayerId = null);
 
 /// <summary>`GET /api/v1/platform/players` filters. Provider means a linked SSO provider.</summary>
-public sealed record PlayersFilter(string? Status, string? Provider, string? LastSeen, string? Q, string? Cursor, int Limit = 50, string? Kind = null, string? FingerprintHash = null, string? MergedInto = null);
+public sealed record PlayersFilter(string? Status, string? Provider, string? LastSeen, string? Q, string? Cursor, int Limit = PageLimit.Default, string? Kind = null, string? FingerprintHash = null, string? MergedInto = null);
 
 /// <summary>The paged player list. <c>total</c> is OPTIONAL — null when it can't be computed cheaply.</summary>
 public sealed record PlayerList(

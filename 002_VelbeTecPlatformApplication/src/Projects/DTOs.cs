@@ -55,7 +55,7 @@ public sealed record ProjectsFilter(
     bool IncludeExample,
     string? Sort,
     string? Cursor,
-    int Limit = 50,
+    int Limit = PageLimit.Default,
     bool Deleted = false);
 
 public sealed record ProjectActivityEntryDto(
@@ -73,4 +73,4 @@ public sealed record ProjectActivityFilter(
     DateTime? Since,
     DateTime? Until,
     string? Cursor,
-    int Limit = 50);
+    int Limit = PageLimit.Default);

@@ -1,5 +1,6 @@
 using System;
 using System.Text.Json.Serialization;
+using VelbeTec.Platform.Domain.Provisioning;
 
 namespace VelbeTec.Platform.Application.Provisioning;
 
@@ -33,7 +34,7 @@ public sealed record MachinePoolDto(
     [property: JsonPropertyName("updated_at")] DateTime UpdatedAt,
     [property: JsonPropertyName("updated_by")] string UpdatedBy,
     [property: JsonPropertyName("processes_on_older_version")] int ProcessesOnOlderVersion = 0,
-    int Tariff = 25,
+    int Tariff = MachinePoolTariffs.Entry,
     [property: JsonPropertyName("tariff_pending")] MachinePoolTariffPendingDto TariffPending = null);
 
 /// <summary>The pending scheduled tariff nested on <see cref="MachinePoolDto.TariffPending"/>: the next price and

@@ -162,7 +162,7 @@ public sealed class MachinePoolService(
                 Id = PoolIds.NewPoolId(), ProjectId = projectId, Env = env, Provider = provider, MachineType = machineType, ExecutorSlug = slug,
                 DesiredSize = req.DesiredSize, RoomsPerMachine = req.RoomsPerMachine,
                 ImageVersion = imageVersion, ImageDigest = imageDigest,
-                Region = region, Pop = point, Tariff = req.Tariff ?? 25,
+                Region = region, Pop = point, Tariff = req.Tariff ?? MachinePoolTariffs.Entry,
                 Phase = "converging", Version = 1, UpdatedBy = updatedBy?.Id, CreatedAt = at, UpdatedAt = at,
             };
             await pools.InsertAsync(created, ct);
@@ -601,10 +601,9 @@ public sealed class MachinePoolService(
     {
         // With no audit store wired, pool changes are made without any audit record.
         if (auditEvents is null) return;
-        var poolId = pool.Id;
         var detail = JsonSerializer.Serialize(new
         {
-            pool_id = poolId,
+            pool_id = pool.Id,
             provider = pool.Provider,
             machine_type = pool.MachineType,
             // ADR-0015 § 5: the slug is the function's identity.

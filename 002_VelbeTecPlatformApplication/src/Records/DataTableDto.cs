@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Text.Json.Serialization;
 using VelbeTec.Platform.Application.Schemas;
+using VelbeTec.Platform.Application.Common;
 
 namespace VelbeTec.Platform.Application.Records;
 
@@ -14,7 +15,7 @@ public sealed record DataTableDto(string EntityId, string Name, string Descripti
 /// unchanged to whatever reads it. As a record it compares by value: two filters with the same five
 /// values are equal.
 /// </summary>
-public sealed record RecordsFilter(string? Q, string? Sort, string? ViewId, string? Cursor, int Limit = 50);
+public sealed record RecordsFilter(string? Q, string? Sort, string? ViewId, string? Cursor, int Limit = PageLimit.Default);
 
 /// <param name="Field">Field to filter on: a declared field name, a system column (id,
 /// created_at, updated_at), or a dot-separated path into an inclusion part such as

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Text.Json.Serialization;
+using VelbeTec.Platform.Application.Common;
 
 namespace VelbeTec.Platform.Application.Records;
 
@@ -15,7 +16,7 @@ public sealed record QueryRequestDto(
     [property: Description("Ordered list of sort terms (applied in order); omit/null for the server default order.")] IReadOnlyList<QuerySortDto>? Sort,
     [property: Description("Field names to exclude from each returned record to trim the payload; omit/null returns all fields.")] IReadOnlyList<string>? HiddenColumns,
     [property: Description("Opaque pagination cursor from a previous page; omit/null starts at the first page.")] string? Cursor,
-    [property: Description("Maximum number of records to return (page size). Default 50.")] int Limit = 50)
+    [property: Description("Maximum number of records to return (page size). Default 50.")] int Limit = PageLimit.Default)
 {
     /// <summary>
     /// System.Text.Json puts any request property that matches no member here instead of dropping

@@ -16,5 +16,5 @@ public sealed record MigrationDto(string Id, string Status, string Description, 
 /// <summary>
 /// Limit is 50 when the caller passes none.
 /// </summary>
-public sealed record MigrationsFilter(string? Status, string? Cursor, int Limit = 50);
+public sealed record MigrationsFilter(string? Status, string? Cursor, int Limit = PageLimit.Default);
 public sealed record MigrationCreateDto(string Description, SchemaOverviewDto TargetState);

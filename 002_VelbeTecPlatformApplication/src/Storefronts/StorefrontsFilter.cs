@@ -1,3 +1,5 @@
+using VelbeTec.Platform.Application.Common;
+
 namespace VelbeTec.Platform.Application.Storefronts;
 
 /// <summary>
@@ -11,4 +13,4 @@ public sealed record StorefrontsFilter(
     string? Q,
     string? Sort,
     string? Cursor,
-    int Limit = 50);
+    int Limit = PageLimit.Default);

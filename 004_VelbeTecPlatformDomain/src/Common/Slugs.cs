@@ -104,5 +104,5 @@ public static class Slugs
     /// Matches only the lower-case alphabet, so upper-case suffixes are left in place.
     /// </summary>
     private static readonly Regex TrailingSuffix =
-        new($"-[{CrockfordLower}]{{5}}$", RegexOptions.Compiled);
+        new($"-[{CrockfordLower}]{{{SuffixLength}}}$", RegexOptions.Compiled);
 }

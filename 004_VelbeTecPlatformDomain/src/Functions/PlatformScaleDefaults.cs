@@ -34,13 +34,13 @@ public static class PlatformScaleDefaults
             "game_server", StringComparison.Ordinal);
 
         // A game server gets min, max and desired of 1 each; other kinds get 0, 5 and 1.
-        int fallbackMin = isGame ? 1 : 0;
+        int fallbackMin = isGame ? 1 : MinReplicas;
         int fallbackMax = isGame ? 1 : MaxReplicas;
         int fallbackDesired = isGame ? 1 : DesiredReplicas;
 
         // Manifest values override per field without range checks, so min above max passes
         // through; e.g. manifest max 2 with no min on a web kind gives min 0, max 2, desired 1.
-        var resolved = new ScalingSpec
+        return new ScalingSpec
         {
             // Normalize an off-contract policy value to the default.
             Policy = Normalize(manifest?.Policy, Policy, Policies),
@@ -48,7 +48,6 @@ public static class PlatformScaleDefaults
             MinReplicas = manifest?.MinReplicas ?? fallbackMin,
             MaxReplicas = manifest?.MaxReplicas ?? fallbackMax,
         };
-        return resolved;
     }
 
     /// <summary>Falls back to `fallback` over a value that is absent or off-contract.</summary>

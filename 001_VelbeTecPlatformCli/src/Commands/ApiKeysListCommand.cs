@@ -39,12 +39,12 @@ public sealed class ApiKeysListCommand : PlatformCommand<ApiKeysListCommand.Sett
                     revoked_at = k.RevokedAt,
                 })
             );
-            return 0;
+            return ExitCodes.Success;
         }
         if (keys.Length == 0)
         {
             CliOutput.MarkupLine("[yellow]No API keys in " + Markup.Escape(env) + ".[/]");
-            return 0;
+            return ExitCodes.Success;
         }
         var table = new Table()
             .AddColumn("id")
@@ -76,7 +76,7 @@ public sealed class ApiKeysListCommand : PlatformCommand<ApiKeysListCommand.Sett
             );
         }
         CliOutput.Render(table);
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -147,7 +147,7 @@ public sealed class ApiKeysCreateCommand : PlatformCommand<ApiKeysCreateCommand.
                     secret = created.Secret,
                 }
             );
-            return 0;
+            return ExitCodes.Success;
         }
         CliOutput.MarkupLine(
             $"[green]✓[/] created [bold]{Markup.Escape(created.Key.Name)}[/] ([dim]{Markup.Escape(created.Key.Id)}[/])"
@@ -156,7 +156,7 @@ public sealed class ApiKeysCreateCommand : PlatformCommand<ApiKeysCreateCommand.
         CliOutput.MarkupLine(
             "  [yellow]This is shown once and cannot be retrieved again — store it now.[/]"
         );
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -199,7 +199,7 @@ public sealed class ApiKeysRevokeCommand : PlatformCommand<ApiKeysRevokeCommand.
             )
         )
         {
-            return 0;
+            return ExitCodes.Success;
         }
 
         var env = ResolveEnv(s.Env);
@@ -207,14 +207,14 @@ public sealed class ApiKeysRevokeCommand : PlatformCommand<ApiKeysRevokeCommand.
         if (JsonMode)
         {
             CliOutput.WriteJson(new { id = key.Id, status = key.Status });
-            return 0;
+            return ExitCodes.Success;
         }
         // The status is printed as the platform returned it; the list command knows pending_revoke
         // as well as revoked.
         CliOutput.MarkupLine(
             $"[green]✓[/] revoking [bold]{Markup.Escape(key.Id)}[/] ({Markup.Escape(key.Status)})"
         );
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -256,7 +256,7 @@ public sealed class ApiKeysUndoRevokeCommand : PlatformCommand<ApiKeysUndoRevoke
             )
         )
         {
-            return 0;
+            return ExitCodes.Success;
         }
 
         var env = ResolveEnv(s.Env);
@@ -264,12 +264,12 @@ public sealed class ApiKeysUndoRevokeCommand : PlatformCommand<ApiKeysUndoRevoke
         if (JsonMode)
         {
             CliOutput.WriteJson(new { id = key.Id, status = key.Status });
-            return 0;
+            return ExitCodes.Success;
         }
         CliOutput.MarkupLine(
             $"[green]✓[/] undid the revoke on [bold]{Markup.Escape(key.Id)}[/] ({Markup.Escape(key.Status)})"
         );
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -310,7 +310,7 @@ public sealed class ApiKeysRotateCommand : PlatformCommand<ApiKeysRotateCommand.
             )
         )
         {
-            return 0;
+            return ExitCodes.Success;
         }
 
         var env = ResolveEnv(s.Env);
@@ -319,13 +319,13 @@ public sealed class ApiKeysRotateCommand : PlatformCommand<ApiKeysRotateCommand.
         if (JsonMode)
         {
             CliOutput.WriteJson(new { id = rotated.Key.Id, secret = rotated.Secret });
-            return 0;
+            return ExitCodes.Success;
         }
         CliOutput.MarkupLine("[green]✓[/] rotated [bold]" + Markup.Escape(rotated.Key.Id) + "[/]");
         CliOutput.MarkupLine("  secret: [bold]" + Markup.Escape(rotated.Secret) + "[/]");
         CliOutput.MarkupLine(
             "  [yellow]This is shown once and cannot be retrieved again — store it now.[/]"
         );
-        return 0;
+        return ExitCodes.Success;
     }
 }

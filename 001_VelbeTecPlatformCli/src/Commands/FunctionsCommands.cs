@@ -193,7 +193,7 @@ public sealed class FunctionsDeclareCommand : PlatformCommand<FunctionsDeclareCo
             }
         }
 
-        return 0;
+        return ExitCodes.Success;
     }
 
     /// <summary>
@@ -268,7 +268,7 @@ public sealed class FunctionsDeleteCommand : PlatformCommand<FunctionsDeleteComm
             "pass --yes to confirm the teardown without a prompt.",
             s.Yes))
         {
-            return 0;
+            return ExitCodes.Success;
         }
 
         var env = ResolveEnv(s.Env);
@@ -293,7 +293,7 @@ public sealed class FunctionsDeleteCommand : PlatformCommand<FunctionsDeleteComm
         {
             CliOutput.MarkupLine($"[green]✓[/] deleted [bold]{Markup.Escape(s.Slug)}[/]");
         }
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -488,7 +488,7 @@ public sealed class FunctionsDeployCommand : PlatformCommand<FunctionsDeployComm
                 vendoredProjects = result.VendoredProjects,
                 packages = result.Packages.Select(p => new { id = p.Id, version = p.Version }),
             });
-            return 0;
+            return ExitCodes.Success;
         }
 
         CliOutput.MarkupLine("[bold]dry run[/] [dim]-- nothing was uploaded[/]");
@@ -516,7 +516,7 @@ public sealed class FunctionsDeployCommand : PlatformCommand<FunctionsDeployComm
                 CliOutput.MarkupLine($"  {Markup.Escape(package.Id)} {Markup.Escape(package.Version ?? "(platform default)")}");
             }
         }
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -612,14 +612,14 @@ public sealed class FunctionsLogsCommand : PlatformCommand<FunctionsLogsCommand.
         if (JsonMode)
         {
             CliOutput.WriteJson(lines.Select(l => new { l.Ts, l.Level, l.Replica, l.Region, l.Msg, l.TraceId, l.Data }).ToArray());
-            return 0;
+            return ExitCodes.Success;
         }
         // The empty-result message appears only in text mode. JSON mode writes an empty array
         // instead, so the output still parses.
         if (lines.Length == 0)
         {
             CliOutput.MarkupLine($"[yellow]No log lines for {Markup.Escape(s.Slug)}.[/]");
-            return 0;
+            return ExitCodes.Success;
         }
         foreach (var line in lines)
         {
@@ -632,7 +632,7 @@ public sealed class FunctionsLogsCommand : PlatformCommand<FunctionsLogsCommand.
                 CliOutput.Line($"  {tailLine}");
             }
         }
-        return 0;
+        return ExitCodes.Success;
     }
 
     /// <summary>

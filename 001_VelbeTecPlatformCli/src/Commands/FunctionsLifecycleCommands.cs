@@ -37,10 +37,10 @@ public sealed class FunctionsRedeployCommand : PlatformCommand<FunctionsRedeploy
             // Build status appears only in JSON. The console line shows just the deploy id and its
             // status.
             CliOutput.WriteJson(new { slug = s.Slug, deployId = deploy.Id, deployStatus = deploy.Status, buildStatus = deploy.BuildStatus });
-            return 0;
+            return ExitCodes.Success;
         }
         CliOutput.MarkupLine($"[green]✓[/] redeploy started for [bold]{Markup.Escape(s.Slug)}[/] — deploy [dim]{Markup.Escape(deploy.Id)}[/] ({Markup.Escape(deploy.Status)})");
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -82,7 +82,7 @@ public sealed class FunctionsRollbackCommand : PlatformCommand<FunctionsRollback
         // from a completed rollback by exit code.
         if (!ConfirmOrAbort($"Roll back [bold]{Markup.Escape(s.Slug)}[/] to deploy [bold]{Markup.Escape(s.DeployId)}[/]?",
                 "the rollback confirmation", "pass --yes to confirm the rollback without a prompt.", s.Yes))
-            return 0;
+            return ExitCodes.Success;
 
         var env = ResolveEnv(s.Env);
         var client = CreateClient();
@@ -92,12 +92,12 @@ public sealed class FunctionsRollbackCommand : PlatformCommand<FunctionsRollback
         if (JsonMode)
         {
             CliOutput.WriteJson(new { slug = s.Slug, deployId = deploy.Id, deployStatus = deploy.Status });
-            return 0;
+            return ExitCodes.Success;
         }
         // The console line echoes the requested deploy id, while the JSON output carries the id
         // returned by the server.
         CliOutput.MarkupLine($"[green]✓[/] rollback started for [bold]{Markup.Escape(s.Slug)}[/] → [dim]{Markup.Escape(s.DeployId)}[/] ({Markup.Escape(deploy.Status)})");
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -129,10 +129,10 @@ public sealed class FunctionsEnableCommand : PlatformCommand<FunctionsEnableComm
         if (JsonMode)
         {
             CliOutput.WriteJson(new { slug = s.Slug, status = result.Status });
-            return 0;
+            return ExitCodes.Success;
         }
         CliOutput.MarkupLine($"[green]✓[/] enabled [bold]{Markup.Escape(s.Slug)}[/] ({Markup.Escape(result.Status)})");
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -160,7 +160,7 @@ public sealed class FunctionsDisableCommand : PlatformCommand<FunctionsDisableCo
         // declining touches nothing remote.
         if (!ConfirmOrAbort($"Disable [bold]{Markup.Escape(s.Slug)}[/]? It will stop serving traffic.",
                 "the disable confirmation", "pass --yes to confirm without a prompt.", s.Yes))
-            return 0;
+            return ExitCodes.Success;
 
         var env = ResolveEnv(s.Env);
         var client = CreateClient();
@@ -170,9 +170,9 @@ public sealed class FunctionsDisableCommand : PlatformCommand<FunctionsDisableCo
         if (JsonMode)
         {
             CliOutput.WriteJson(new { slug = s.Slug, status = result.Status });
-            return 0;
+            return ExitCodes.Success;
         }
         CliOutput.MarkupLine($"[green]✓[/] disabled [bold]{Markup.Escape(s.Slug)}[/] ({Markup.Escape(result.Status)})");
-        return 0;
+        return ExitCodes.Success;
     }
 }

@@ -42,7 +42,7 @@ public sealed class FunctionsReplicasCommand : PlatformCommand<FunctionsReplicas
                 startedAt = r.StartedAt,
                 uptimeS = r.UptimeS,
             }).ToArray());
-            return 0;
+            return ExitCodes.Success;
         }
 
         // The empty check applies only to console output, so JSON callers still get [] and exit
@@ -50,7 +50,7 @@ public sealed class FunctionsReplicasCommand : PlatformCommand<FunctionsReplicas
         if (replicas.Length == 0)
         {
             CliOutput.MarkupLine($"[yellow]No replicas for {Markup.Escape(s.Slug)}.[/]");
-            return 0;
+            return ExitCodes.Success;
         }
         var table = new Table()
             .AddColumn("id").AddColumn("region").AddColumn("status").AddColumn("started_at");
@@ -63,7 +63,7 @@ public sealed class FunctionsReplicasCommand : PlatformCommand<FunctionsReplicas
                 r.StartedAt?.ToString("u") ?? "—");
         }
         CliOutput.Render(table);
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -92,11 +92,11 @@ public sealed class ReplicasRestartCommand : PlatformCommand<ReplicasRestartComm
         if (JsonMode)
         {
             CliOutput.WriteJson(new { id = dto.Id, status = dto.Status });
-            return 0;
+            return ExitCodes.Success;
         }
         // The message uses the id the server echoes back, not the argument that was passed in.
         CliOutput.MarkupLine($"[green]✓[/] restarting replica [bold]{Markup.Escape(dto.Id)}[/] ({Markup.Escape(dto.Status)})");
-        return 0;
+        return ExitCodes.Success;
     }
 }
 
@@ -127,7 +127,7 @@ public sealed class ReplicasStopCommand : PlatformCommand<ReplicasStopCommand.Se
         // created.
         if (!ConfirmOrAbort($"Stop replica [bold]{Markup.Escape(s.ReplicaId)}[/]?",
                 "the stop confirmation", "pass --yes to confirm without a prompt.", s.Yes))
-            return 0;
+            return ExitCodes.Success;
 
         var env = ResolveEnv(s.Env);
         var dto = await CreateClient().StopReplicaAsync(s.ReplicaId, env, ct);
@@ -135,9 +135,9 @@ public sealed class ReplicasStopCommand : PlatformCommand<ReplicasStopCommand.Se
         if (JsonMode)
         {
             CliOutput.WriteJson(new { id = dto.Id, status = dto.Status });
-            return 0;
+            return ExitCodes.Success;
         }
         CliOutput.MarkupLine($"[green]✓[/] stopping replica [bold]{Markup.Escape(dto.Id)}[/] ({Markup.Escape(dto.Status)})");
-        return 0;
+        return ExitCodes.Success;
     }
 }

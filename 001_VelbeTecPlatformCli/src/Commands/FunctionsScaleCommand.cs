@@ -86,7 +86,7 @@ public sealed class FunctionsScaleCommand : PlatformCommand<FunctionsScaleComman
                 min = ops.ScalingCurrent?.MinReplicas,
                 max = ops.ScalingCurrent?.MaxReplicas,
             });
-            return 0;
+            return ExitCodes.Success;
         }
         // The ?? "?" placeholders cover a missing ScalingCurrent. For example, a null spec prints
         // policy=? desired=? min=? max=?.
@@ -95,6 +95,6 @@ public sealed class FunctionsScaleCommand : PlatformCommand<FunctionsScaleComman
             $"→ policy={Markup.Escape(ops.ScalingCurrent?.Policy ?? "?")} " +
             $"desired={ops.ScalingCurrent?.DesiredReplicas.ToString() ?? "?"} " +
             $"min={ops.ScalingCurrent?.MinReplicas.ToString() ?? "?"} max={ops.ScalingCurrent?.MaxReplicas.ToString() ?? "?"}");
-        return 0;
+        return ExitCodes.Success;
     }
 }

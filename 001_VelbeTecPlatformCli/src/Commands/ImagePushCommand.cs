@@ -236,7 +236,7 @@ public sealed partial class ImagePushCommand : PlatformCommand<ImagePushCommand.
             });
         }
 
-        return 0;
+        return ExitCodes.Success;
     }
 
     /// <summary>

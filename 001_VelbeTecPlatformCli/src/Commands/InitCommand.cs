@@ -123,11 +123,11 @@ public sealed class InitCommand : PlatformCommand<InitCommand.Settings>
                 first_function = firstFn?.Slug,
                 next_steps = steps,
             });
-            return 0;
+            return ExitCodes.Success;
         }
 
         WriteNextSteps(steps);
-        return 0;
+        return ExitCodes.Success;
     }
 
     private int InitFunction(Settings s)
@@ -152,11 +152,11 @@ public sealed class InitCommand : PlatformCommand<InitCommand.Settings>
                 files = result.Files,
                 next_steps = steps,
             });
-            return 0;
+            return ExitCodes.Success;
         }
 
         WriteNextSteps(steps);
-        return 0;
+        return ExitCodes.Success;
     }
 
     /// <summary>

@@ -249,7 +249,7 @@ public sealed class LoginCommand : PlatformCommand<LoginCommand.Settings>
                     env = session.Env,
                 }
             );
-            return 0;
+            return ExitCodes.Success;
         }
 
         CliOutput.MarkupLine(
@@ -276,6 +276,6 @@ public sealed class LoginCommand : PlatformCommand<LoginCommand.Settings>
                     + " is set: every other command signs in with that key and ignores this session until it is unset."
             );
         }
-        return 0;
+        return ExitCodes.Success;
     }
 }

@@ -48,12 +48,12 @@ public sealed class PublishCommand : PlatformCommand<PublishCommand.Settings>
                     plan = System.Array.Empty<object>(),
                     results = System.Array.Empty<object>(),
                 });
-                return 0;
+                return ExitCodes.Success;
             }
 
             CliOutput.MarkupLine($"[yellow]no function manifests under {Markup.Escape(solution.SolutionDirectory)}[/] " +
                                 $"[dim](a function is a directory with a {"platform.json"})[/]");
-            return 0;
+            return ExitCodes.Success;
         }
 
         var client = CreateClient(targetEnv);
@@ -82,13 +82,13 @@ public sealed class PublishCommand : PlatformCommand<PublishCommand.Settings>
                     dryRun = true,
                     plan = plan.Select(PlanItem).ToArray(),
                 });
-                return 0;
+                return ExitCodes.Success;
             }
 
             RenderPlan(solution.Name, targetEnv, plan, deploys, updates);
             CliOutput.BlankLine();
             CliOutput.MarkupLine("[dim]--dry-run: plan printed, nothing uploaded.[/]");
-            return 0;
+            return ExitCodes.Success;
         }
 
         // Under --json the plan is not rendered here; it goes into the final JSON document
@@ -101,7 +101,7 @@ public sealed class PublishCommand : PlatformCommand<PublishCommand.Settings>
         // Declining is not a failure: exit 0 with nothing uploaded.
         if (!Confirm(deploys, updates, s.Yes))
         {
-            return 0;
+            return ExitCodes.Success;
         }
 
         var results = await ExecuteAsync(s, plan, targetEnv, ct);
@@ -127,7 +127,7 @@ public sealed class PublishCommand : PlatformCommand<PublishCommand.Settings>
                 sessionExpired = sessionExpired ? SessionExpiredNote : null,
             });
             // Same exit rule as the console path: one failed function makes the whole run exit 1.
-            return results.Any(static r => !r.Succeeded) ? 1 : 0;
+            return results.Any(static r => !r.Succeeded) ? ExitCodes.Generic : ExitCodes.Success;
         }
 
         RenderSummary(results);
@@ -135,7 +135,7 @@ public sealed class PublishCommand : PlatformCommand<PublishCommand.Settings>
         {
             CliOutput.MarkupLine($"[red]{Markup.Escape(SessionExpiredNote)}[/]");
         }
-        return results.Any(static r => !r.Succeeded) ? 1 : 0;
+        return results.Any(static r => !r.Succeeded) ? ExitCodes.Generic : ExitCodes.Success;
     }
 
     /// <summary>

@@ -32,11 +32,11 @@ public sealed class RoomConfigGetCommand : PlatformCommand<RoomConfigGetCommand.
                 // The absent case has only the slug and no config fields, which is how JSON
                 // readers tell "not set" from a config.
                 CliOutput.WriteJson(new { slug = s.Slug });
-                return 0;
+                return ExitCodes.Success;
             }
 
             CliOutput.MarkupLine($"[yellow]No room configuration set for {Markup.Escape(s.Slug!)}.[/]");
-            return 0;
+            return ExitCodes.Success;
         }
 
         if (JsonMode)
@@ -52,7 +52,7 @@ public sealed class RoomConfigGetCommand : PlatformCommand<RoomConfigGetCommand.
                 updatedAt = config.UpdatedAt,
                 updatedBy = config.UpdatedBy,
             });
-            return 0;
+            return ExitCodes.Success;
         }
 
         var table = new Table()
@@ -72,7 +72,7 @@ public sealed class RoomConfigGetCommand : PlatformCommand<RoomConfigGetCommand.
         table.AddRow("updated_by", config.UpdatedBy ?? "—");
 
         CliOutput.Render(table);
-        return 0;
+        return ExitCodes.Success;
     }
 
     public sealed class Settings : GlobalSettings
@@ -127,13 +127,13 @@ public sealed class RoomConfigSetCommand : PlatformCommand<RoomConfigSetCommand.
                 maxRooms = saved.MaxRooms,
                 version = saved.Version,
             });
-            return 0;
+            return ExitCodes.Success;
         }
 
         CliOutput.MarkupLine(
             $"[green]✓[/] room configuration set for [bold]{Markup.Escape(s.Slug!)}[/] " +
             $"(version {saved.Version}, capacity={saved.Capacity}, max_rooms={saved.MaxRooms})");
-        return 0;
+        return ExitCodes.Success;
     }
 
     public sealed class Settings : GlobalSettings
@@ -222,7 +222,7 @@ public sealed class RoomConfigDeleteCommand : PlatformCommand<RoomConfigDeleteCo
                 instead: "pass --yes to confirm without a prompt.",
                 yes: s.Yes))
         {
-            return 0;
+            return ExitCodes.Success;
         }
 
         var env = ResolveEnv(s.Env);
@@ -236,11 +236,11 @@ public sealed class RoomConfigDeleteCommand : PlatformCommand<RoomConfigDeleteCo
         if (JsonMode)
         {
             CliOutput.WriteJson(new { slug = s.Slug, deleted = true });
-            return 0;
+            return ExitCodes.Success;
         }
 
         CliOutput.MarkupLine($"[green]✓[/] room configuration deleted for [bold]{Markup.Escape(s.Slug!)}[/]");
-        return 0;
+        return ExitCodes.Success;
     }
 
     public sealed class Settings : GlobalSettings

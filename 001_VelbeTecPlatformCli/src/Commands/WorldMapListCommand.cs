@@ -25,7 +25,7 @@ public sealed class WorldMapListCommand : PlatformCommand<WorldMapListCommand.Se
         if (JsonMode)
         {
             CliOutput.WriteJson(maps);
-            return 0;
+            return ExitCodes.Success;
         }
         var table = new Table().AddColumn("game server").AddColumn("revision").AddColumn("chunks").AddColumn("servers").AddColumn("vacant");
         // Each entry must carry data, servers, executor_slug, revision and chunks; a missing
@@ -43,6 +43,6 @@ public sealed class WorldMapListCommand : PlatformCommand<WorldMapListCommand.Se
                 servers.Count(x => x.GetProperty("state").GetString() == "vacant").ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
         CliOutput.Render(table);
-        return 0;
+        return ExitCodes.Success;
     }
 }

@@ -18,7 +18,7 @@ public sealed record DeployOutcome(string Status, string Slug, string? Deploymen
     /// <summary>
     /// Detached counts as succeeded too, since it also carries exit 0.
     /// </summary>
-    public bool Succeeded => ExitCode == 0;
+    public bool Succeeded => ExitCode == ExitCodes.Success;
 
     /// <summary>
     /// The poll's session-expiry case is not a 401-retry shape: the poll GET is not retried on 401, and re-polling a
@@ -28,7 +28,7 @@ public sealed record DeployOutcome(string Status, string Slug, string? Deploymen
     public bool SessionExpired => ExitCode == SessionExpiredExitCode;
 
     public static DeployOutcome Detached(string slug, string deploymentId, TimeSpan elapsed) =>
-        new("detached", slug, deploymentId, Message: null, elapsed, ExitCode: 0);
+        new("detached", slug, deploymentId, Message: null, elapsed, ExitCode: ExitCodes.Success);
 
     /// <summary>
     /// Any status not named above, currently only SessionExpired, falls into the exit-5
@@ -36,7 +36,7 @@ public sealed record DeployOutcome(string Status, string Slug, string? Deploymen
     /// </summary>
     public static DeployOutcome FromPoll(string slug, string deploymentId, DeployPollOutcome poll) => poll.Status switch
     {
-        DeployPollStatus.Deployed => new DeployOutcome("deployed", slug, deploymentId, poll.Message, poll.Elapsed, ExitCode: 0),
+        DeployPollStatus.Deployed => new DeployOutcome("deployed", slug, deploymentId, poll.Message, poll.Elapsed, ExitCode: ExitCodes.Success),
         // PLAT-181/213: the completed deploy's error field (often multi-line build output) travels as the message.
         DeployPollStatus.Failed => new DeployOutcome("failed", slug, deploymentId, poll.Message, poll.Elapsed, ExitCode: 3),
         DeployPollStatus.Timeout => new DeployOutcome("timeout", slug, deploymentId, poll.Message, poll.Elapsed, ExitCode: 4),

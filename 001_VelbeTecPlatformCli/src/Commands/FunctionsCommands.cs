@@ -10,7 +10,7 @@ using VelbeTec.Platform.Application.Functions;
 
 namespace VelbeTec.Platform.Cli.Commands;
 
-/// <summary>Declare a function's metadata without uploading code (no bundle, no build) - AL-005.</summary>
+/// <summary>Declare a function's metadata without uploading code (no bundle, no build).</summary>
 public sealed class FunctionsDeclareCommand : PlatformCommand<FunctionsDeclareCommand.Settings>
 {
     public sealed class Settings : GlobalSettings
@@ -520,7 +520,7 @@ public sealed class FunctionsDeployCommand : PlatformCommand<FunctionsDeployComm
     }
 }
 
-/// <summary>Tail recent log lines for a deployed function at its own platform URL (AL-048 P10).</summary>
+/// <summary>Tail recent log lines for a deployed function at its own platform URL.</summary>
 public sealed class FunctionsLogsCommand : PlatformCommand<FunctionsLogsCommand.Settings>
 {
     public sealed class Settings : GlobalSettings

@@ -42,7 +42,7 @@ public sealed class DeployExecutor
             var (bytes, files, vendored) = await progress.StepAsync("bundling source...", async () =>
             {
                 (stageDir, var v) = DeployBundler.StageWithVendoredDeps(request.Source, request.Language);
-                // PLAT-184 R3: a shared class library that escapes the project folder is still a manifest's worth of bytes to
+                // A shared class library that escapes the project folder is still a manifest's worth of bytes to
                 // deploy, but its .csproj `<PackageReference>`s would otherwise land in the bundle un-listed (the bundler only
                 // knows the bundle-root project). Fail fast, before upload.
                 if (request.Language == "csharp")
@@ -65,7 +65,7 @@ public sealed class DeployExecutor
                 BaseAddress = new Uri(_config.ResolvedApiUrl),
                 Timeout = Timeout.InfiniteTimeSpan,
             };
-            // PLAT-218: the bundle and binding blobs in this request are multipart, so they go along a second time when the
+            // The bundle and binding blobs in this request are multipart, so they go along a second time when the
             // handler has to reauthenticate and retry it.
             PlatformAuth.AttachIdentity(http, _config, request.Env);
             // Only reached once bundling has succeeded; a staging or validation failure never
@@ -126,7 +126,7 @@ public sealed class DeployExecutor
         using var budget = CancellationTokenSource.CreateLinkedTokenSource(ct);
         budget.CancelAfter(TimeSpan.FromSeconds(request.PollTimeoutSeconds));
 
-        // PLAT-218: a 65 MB multipart bundle is too expensive to buffer just so a post-expiry retry has it again, and
+        // A 65 MB multipart bundle is too expensive to buffer just so a post-expiry retry has it again, and
         // FileStream is not re-readable — so it is rebuilt per attempt.
         using var message = new HttpRequestMessage(HttpMethod.Post, "/api/v1/platform-functions/" + Uri.EscapeDataString(request.Slug) + "/deployments")
         {
@@ -195,7 +195,7 @@ public sealed class DeployExecutor
             form.Add(new StringContent(triggersJson), "triggers");
         }
 
-        // Preview label (PLAT-194): only flags a build for execution on the /preview/{id}/ route while the rollout gate is
+        // Preview label: only flags a build for execution on the /preview/{id}/ route while the rollout gate is
         // open; ignored end to end while the gate is closed, so a label from the very first CLI build is inert.
         if (!string.IsNullOrWhiteSpace(request.Tag))
         {

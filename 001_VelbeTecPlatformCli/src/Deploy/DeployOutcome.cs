@@ -37,7 +37,7 @@ public sealed record DeployOutcome(string Status, string Slug, string? Deploymen
     public static DeployOutcome FromPoll(string slug, string deploymentId, DeployPollOutcome poll) => poll.Status switch
     {
         DeployPollStatus.Deployed => new DeployOutcome("deployed", slug, deploymentId, poll.Message, poll.Elapsed, ExitCode: ExitCodes.Success),
-        // PLAT-181/213: the completed deploy's error field (often multi-line build output) travels as the message.
+        // The completed deploy's error field (often multi-line build output) travels as the message.
         DeployPollStatus.Failed => new DeployOutcome("failed", slug, deploymentId, poll.Message, poll.Elapsed, ExitCode: 3),
         DeployPollStatus.Timeout => new DeployOutcome("timeout", slug, deploymentId, poll.Message, poll.Elapsed, ExitCode: 4),
         _ => new DeployOutcome(SessionExpiredStatus, slug, deploymentId, poll.Message, poll.Elapsed, ExitCode: SessionExpiredExitCode),

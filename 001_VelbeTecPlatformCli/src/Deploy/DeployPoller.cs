@@ -96,7 +96,7 @@ public sealed class DeployPoller
         var lastPhase = started.Phase;
         var lastMessage = started.Message;
         var last = started;
-        // PLAT-181: `queued` (and a never-relayed deployment) carry a null message.
+        // `queued` (and a never-relayed deployment) carry a null message.
         onPhase?.Invoke(lastPhase, lastMessage, sw.Elapsed);
 
         var consecutiveFailures = 0;

@@ -364,7 +364,7 @@ public sealed partial class DomainException : Exception
             "This cluster has no server-image registry wired (neither Deployment:ProjectId nor PLATFORM_GCP_PROJECT names a GCP project), so it can neither hold images nor validate a pool's image_version. Only an in-memory pool, which pulls nothing, may be created here.");
 
     /// <summary>
-    /// PSV-1703: the ticket offer did not reach the room in time. Retryable; carries
+    /// The ticket offer did not reach the room in time. Retryable; carries
     /// retry_after, and the client keeps its token and calls offer again.
     /// </summary>
     public static DomainException RoomUnreachable(string roomName, int retryAfterSeconds)
@@ -441,7 +441,7 @@ public sealed partial class DomainException : Exception
         { RetryAfterSeconds = retryAfterSeconds };
 
     /// <summary>
-    /// PSV-1700: launched, but the room never registered within the wait — infrastructure
+    /// Launched, but the room never registered within the wait — infrastructure
     /// failure, retryable; retry_after carries the wait.
     /// <paramref name="byStartedProcess"/> names the failure: the launcher's process
     /// registered nothing, so its entrypoint must read VELBETEC_ROOM_NAME and
@@ -455,7 +455,7 @@ public sealed partial class DomainException : Exception
         { RetryAfterSeconds = waitedSeconds };
 
     /// <summary>
-    /// PSV-2403: the launcher's own process ended inside the registration wait — a sibling
+    /// The launcher's own process ended inside the registration wait — a sibling
     /// of <see cref="RoomNotRegistered"/>, the same 503 room_unreachable, with the exit
     /// time the launcher saw. The process's last log lines are in the game server's log stream.
     /// </summary>
@@ -513,7 +513,7 @@ public sealed partial class DomainException : Exception
     };
 
     /// <summary>
-    /// PSV-1990: the declared execution contradicts the act. Carries the declared execution
+    /// The declared execution contradicts the act. Carries the declared execution
     /// in <c>extensions.executor_run</c>.
     /// </summary>
     public static DomainException ExecutorRunConflict(string slug, string executorRun, string detail)
@@ -552,7 +552,7 @@ public sealed partial class DomainException : Exception
     ///
     /// <para>
     /// <paramref name="rowCount"/> is <c>null</c> when the count could not be read. That
-    /// state is worded distinctly: "could not be counted" is not "not empty" (PSV-1018).
+    /// state is worded distinctly: "could not be counted" is not "not empty".
     /// </para>
     /// </summary>
     public static DomainException EntityNotEmpty(string entityName, long? rowCount)
@@ -644,7 +644,7 @@ public sealed partial class DomainException : Exception
         };
 
     /// <summary>
-    /// The bundle of a bundle apply exceeds the apply cap (schemas/CONTRACT.md R P, PSV-1203).
+    /// The bundle of a bundle apply exceeds the apply cap (schemas/CONTRACT.md R P).
     /// 413 is a clean, retry-with-fix answer — the apply is refused whole.
     /// </summary>
     public static DomainException BundleTooLarge(string detail, long limitBytes)
@@ -655,7 +655,7 @@ public sealed partial class DomainException : Exception
 
     /// <summary>
     /// A file-valued field would push a record's data payload past the driver's
-    /// BSON document ceiling (schemas/CONTRACT §R J8; PSV-1448). <paramref name="sizeBytes"/> is what the
+    /// BSON document ceiling (schemas/CONTRACT §R J8). <paramref name="sizeBytes"/> is what the
     /// writer measured; null where the figure is unknowable.
     /// </summary>
     public static DomainException RecordTooLarge(
@@ -688,13 +688,13 @@ public sealed partial class DomainException : Exception
             detail ?? "This request requires an If-Match header carrying the resource's current ETag");
 
     /// <summary>
-    /// Input-quality refusal (PSV-915): 422 with the offending fields in <c>errors</c>.
+    /// Input-quality refusal: 422 with the offending fields in <c>errors</c>.
     /// </summary>
     public static DomainException Validation(IReadOnlyDictionary<string, string[]> errors)
         => new(422, "validation_failed", "Validation failed", null, errors);
 
     /// <summary>
-    /// An upload reservation's window expired before it was finalized (PSV-1367).
+    /// An upload reservation's window expired before it was finalized.
     /// Distinct from upload_invalid (the file was wrong); retryable by reserving
     /// again (storage.md §7.3 / §8).
     /// </summary>
@@ -708,7 +708,7 @@ public sealed partial class DomainException : Exception
     public static DomainException UploadInvalid(string detail) => new(422, "upload_invalid", "Upload invalid", detail);
 
     /// <summary>
-    /// PSV-724: carries retry_after in the body in addition to the Retry-After header — PSV-1703.
+    /// Carries retry_after in the body in addition to the Retry-After header.
     /// </summary>
     public static DomainException RateLimited(int retryAfterSeconds, string? detail = null) => new(429, "rate_limited", "Rate limited", detail)
     {
@@ -737,8 +737,8 @@ public sealed partial class DomainException : Exception
     };
 
     /// <summary>
-    /// A read the database ended at the per-request bound (<c>collection.query_timeout_ms</c>,
-    /// PSV-1227). The message carries the bound in seconds; nothing was changed, and the
+    /// A read the database ended at the per-request bound (<c>collection.query_timeout_ms</c>).
+    /// The message carries the bound in seconds; nothing was changed, and the
     /// answer carries retry_after.
     /// </summary>
     public static DomainException QueryTimeout(string entityName, TimeSpan limit)
@@ -754,7 +754,7 @@ public sealed partial class DomainException : Exception
     public static DomainException Unavailable(string? detail = null) => new(503, "unavailable", "Service unavailable", detail);
 
     /// <summary>
-    /// The platform's database did not answer in time (PSV-1364, follow-up to PSV-1362).
+    /// The platform's database did not answer in time.
     /// Carries retry_after because the caller's next move is a retry from the start, not a
     /// change of request.
     /// </summary>
@@ -765,7 +765,7 @@ public sealed partial class DomainException : Exception
 
     /// <summary>
     /// Cloud Run refused a settings update. Nothing was applied and the previous settings
-    /// were restored, so the caller's move is a retry: PSV-1739.
+    /// were restored, so the caller's move is a retry.
     /// </summary>
     public static DomainException CloudRunRejected(int retryAfterSeconds = 30)
         => new(503, "cloud_run_rejected", "Cloud Run rejected the update",

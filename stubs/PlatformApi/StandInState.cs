@@ -58,7 +58,7 @@ public sealed class StandInState
         RegistryCredentialLifetime = TimeSpan.FromSeconds(int.Parse(c["RegistryCredentialSeconds"] ?? "3600"));
 
         if (!string.IsNullOrWhiteSpace(c["ApiKey"]))
-            Keys.Add(SettingKey(c["ApiKey"]!.Trim(), c["ApiKeyEnv"] ?? "dev"));
+            Keys.Add(KeyFromSettings(c["ApiKey"]!.Trim(), c["ApiKeyEnv"] ?? "dev"));
 
         // "arena@fra-1:2;lobby@ams-1" seeds a pool of that many machines (default 1) in every env.
         foreach (var entry in (c["Pools"] ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
@@ -74,7 +74,7 @@ public sealed class StandInState
         }
     }
 
-    private ApiKey SettingKey(string secret, string env) => new()
+    private ApiKey KeyFromSettings(string secret, string env) => new()
     {
         Id = NewId("key"), Name = "key from settings", Type = secret.StartsWith("pk_", StringComparison.Ordinal) ? "client" : "server",
         Env = env, Secret = secret, CreatedAt = DateTime.UtcNow, CreatedBy = Operator,

@@ -66,23 +66,23 @@ public static class ApiError
     public static CliError Translate(int status, string? reasonPhrase, string? body, string? action = null,
         int exitCode = CliError.DefaultExitCode)
     {
-        var (title, marker, code) = ParseProblem(body);
+        var (title, problemDetail, code) = ParseProblem(body);
         // An explicit code wins; otherwise a title only counts as the code when it looks
         // machine-readable.
         var machineCode = code ?? (LooksMachineReadable(title) ? title : null);
         var statusLine = string.IsNullOrWhiteSpace(reasonPhrase)
             ? $"platform returned HTTP {status}"
             : $"platform returned {status} {reasonPhrase!.Trim()}";
-        var hasProblem = title is not null || marker is not null || code is not null;
+        var hasProblem = title is not null || problemDetail is not null || code is not null;
         var humanTitle = HumanTitle(title, machineCode);
         // Detail comes before title, and the status line is used only when the body gave neither.
-        var detail = FirstNonBlank(marker, humanTitle) ?? statusLine;
-        var summary = string.IsNullOrWhiteSpace(action) ? detail : $"{action} failed: {detail}";
+        var headline = FirstNonBlank(problemDetail, humanTitle) ?? statusLine;
+        var summary = string.IsNullOrWhiteSpace(action) ? headline : $"{action} failed: {headline}";
         // With a problem document the status line serves as the detail; otherwise the trimmed raw
         // body does, or nothing when it is blank.
-        var raw = hasProblem ? statusLine : string.IsNullOrWhiteSpace(body) ? null : Truncate(body.Trim());
+        var errorDetail = hasProblem ? statusLine : string.IsNullOrWhiteSpace(body) ? null : Truncate(body.Trim());
 
-        return new CliError(summary, raw, HintFor(machineCode, status), machineCode, exitCode);
+        return new CliError(summary, errorDetail, HintFor(machineCode, status), machineCode, exitCode);
     }
 
     /// <summary>

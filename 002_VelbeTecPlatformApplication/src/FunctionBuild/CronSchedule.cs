@@ -63,13 +63,13 @@ public sealed class CronSchedule
         if (!TryField(fields[1], HourMin, HourMax, null, out var hours, out error)) return Fail("hour", ref error);
         if (!TryField(fields[2], DomMin, DomMax, null, out var doms, out error)) return Fail("day-of-month", ref error);
         if (!TryField(fields[3], MonthMin, MonthMax, MonthNames, out var months, out error)) return Fail("month", ref error);
-        if (!TryField(fields[4], DowMin, DowMax + 1, DayNames, out var doms7, out error)) return Fail("day-of-week", ref error);
+        if (!TryField(fields[4], DowMin, DowMax + 1, DayNames, out var dows7, out error)) return Fail("day-of-week", ref error);
 
         // day-of-week 7 is an alias for Sunday: fold it onto slot 0.
         var dows = new bool[DowMax + 1];
         for (var i = DowMin; i <= DowMax + 1; i++)
         {
-            if (!doms7[i]) continue;
+            if (!dows7[i]) continue;
             dows[i == DowMax + 1 ? DowMin : i] = true;
         }
 

@@ -203,8 +203,8 @@ public static class CsprojPackageReferences
     /// None of those resolve against real packages; each dependency flows through PackageReference relationships instead.</summary>
     public static bool IsPlatformSdkProjectReference(string include)
     {
-        var normalized = include.Replace('\\', '/').Split('/');
-        var name = normalized[^1];
+        var segments = include.Replace('\\', '/').Split('/');
+        var name = segments[^1];
         return name.StartsWith(PlatformSdkProjectPrefix, StringComparison.OrdinalIgnoreCase)
             && name.EndsWith(".csproj", StringComparison.OrdinalIgnoreCase);
     }
@@ -216,8 +216,8 @@ public static class CsprojPackageReferences
     /// </summary>
     public static string PlatformSdkPackageIdFor(string include)
     {
-        var normalized = include.Replace('\\', '/').Split('/');
-        var projectName = normalized[^1];
+        var segments = include.Replace('\\', '/').Split('/');
+        var projectName = segments[^1];
         var trimmed = projectName.Substring(0, projectName.Length - ".csproj".Length);
         return SdkAggregatePackageId + trimmed.Substring(PlatformSdkProjectPrefix.Length);
     }

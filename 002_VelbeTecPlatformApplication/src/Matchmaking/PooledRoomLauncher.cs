@@ -65,19 +65,19 @@ public sealed class PooledRoomLauncher : IPooledRoomLauncher
         var allPools = await _pools.ListForExecutorAsync(scope.ProjectId, scope.Env, scope.FunctionSlug, ct);
         // Destroying pools are dropped. The error tells "no pool at all" apart from "every pool is
         // destroying".
-        var candidate = allPools.Where(p => p.Phase != "destroying").ToList();
-        if (candidate.Count == 0) throw allPools.Count == 0
+        var livePools = allPools.Where(p => p.Phase != "destroying").ToList();
+        if (livePools.Count == 0) throw allPools.Count == 0
             ? DomainException.RoomHostNoMachinePool(scope.FunctionSlug, hostingMode: null)
             : DomainException.RoomHostPoolDestroying(scope.FunctionSlug);
 
         // A blank region counts as no region. Otherwise it is trimmed and matched to Pop
         // case-sensitively.
         var requestedPop = string.IsNullOrWhiteSpace(region) ? null : region.Trim();
-        var pools = requestedPop is null ? candidate
-            : candidate.Where(p => string.Equals(p.Pop, requestedPop, StringComparison.Ordinal)).ToList();
+        var pools = requestedPop is null ? livePools
+            : livePools.Where(p => string.Equals(p.Pop, requestedPop, StringComparison.Ordinal)).ToList();
         if (pools.Count == 0)
         {
-            var available = string.Join(", ", candidate.Select(p => $"'{p.Pop}'"));
+            var available = string.Join(", ", livePools.Select(p => $"'{p.Pop}'"));
             throw new DomainException(503, "region_unavailable", "Region unavailable",
                 $"This game server has no pool at deployment point '{requestedPop}'; it runs at {available}. "
                 + "Omit region to be placed by load, or name one of its points.");

@@ -118,9 +118,9 @@ public sealed class ServerImageService : IServerImageService
 
         // A pool's image_version / image_digest and a live machine's image are hard references:
         // removing the tag would strand that pool or machine. Refuse rather than silently accept the change.
-        if (references.TryGetValue((image, tag), out var using_) && using_.Count > 0)
+        if (references.TryGetValue((image, tag), out var envs) && envs.Count > 0)
         {
-            throw DomainException.ImageVersionInUse(image, tag, using_);
+            throw DomainException.ImageVersionInUse(image, tag, envs);
         }
 
         // Usage is checked before the tag lookup, so a tag that is in use is refused even if the

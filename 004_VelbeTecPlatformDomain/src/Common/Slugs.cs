@@ -29,11 +29,11 @@ public static class Slugs
     public static string Base(string name)
     {
         // Null name yields an empty slug base.
-        var lower = name ?? string.Empty;
+        var source = name ?? string.Empty;
 
         // Non-ASCII letters such as accented ones become dashes, not transliterations.
         var cleaned = new string(
-            lower.ToLowerInvariant()
+            source.ToLowerInvariant()
                 .Select(c => (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') ? c : '-')
                 .ToArray());
 

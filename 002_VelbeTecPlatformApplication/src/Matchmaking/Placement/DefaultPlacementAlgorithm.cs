@@ -33,10 +33,10 @@ public sealed class DefaultPlacementAlgorithm : IPlacementAlgorithm
     {
         // Example: Capacity 8 with MaxPlayersPerMatch 6 gives a ceiling of 6. With the config
         // unset, the ceiling is the room's 8.
-        var c = input.Config;
+        var config = input.Config;
         // Null means "no configured ceiling" → int.MaxValue here;
         // EffectiveCapacity still takes the room's own Capacity as the binding constraint.
-        var effectiveMax = c.MaxPlayersPerMatch ?? int.MaxValue;
+        var effectiveMax = config.MaxPlayersPerMatch ?? int.MaxValue;
 
         // 0. AFFINITY SOFT PREFERENCE: if the caller names an affinity
         //    room that exists among the candidates and is safe, place there.
@@ -68,7 +68,7 @@ public sealed class DefaultPlacementAlgorithm : IPlacementAlgorithm
             .Where(c => c.Open && !c.Draining && !c.ReservationOnly && HasSeats(c, effectiveMax))
             .ToList();
         // An empty pool yields null here, which falls through to the reservation-only step.
-        var active = PickByStrategy(activeRooms, c.FillStrategy, input.Seed);
+        var active = PickByStrategy(activeRooms, config.FillStrategy, input.Seed);
         if (active is not null)
             return PlacementVerdict.Place(active.RoomName);
 

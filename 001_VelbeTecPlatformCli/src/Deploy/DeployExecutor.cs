@@ -24,7 +24,7 @@ public sealed class DeployExecutor
     /// Bundles the staged source and drives the whole deploy. Bundling happens on a live spinner on <paramref
     /// name="progress"/>; <see cref="DeployPoller"/> reports its phases through the same <paramref name="progress"/>.
     /// </summary>
-    /// <exception cref="CliError">From staging / bundling (<c>CliError</c>) or an API error from the upload itself.</exception>
+    /// <exception cref="CliError">From staging / bundling, or an API error from the upload itself.</exception>
     public async Task<DeployOutcome> ExecuteAsync(DeployRequest request, IDeployProgress progress, CancellationToken ct)
     {
         var sw = System.Diagnostics.Stopwatch.StartNew();

@@ -10,7 +10,9 @@ public interface IReplicasService
     /// <summary>
     /// Scoped to (projectId, env). The filter is applied within that scope.
     /// </summary>
+    [ExampleAllowed]
     Task<IReadOnlyList<ReplicaDto>> ListAsync(string projectId, string env, ReplicasFilter f, CancellationToken ct);
+    [ExampleAllowed]
     Task<ReplicaDto?> GetAsync(string projectId, string env, string replicaId, CancellationToken ct);
     /// <summary>
     /// Get, restart and stop all return ReplicaDto?, so callers must handle a null result.

@@ -34,13 +34,14 @@ public sealed class AuthorityBulkWriteAbortedException(int rows, Exception inner
 /// caller chose — not an unexpected failure — so it maps to a validation problem, not a server
 /// error.
 /// </summary>
-public sealed class AuthorityBulkScopeExceededException : Exception
+public sealed class AuthorityBulkScopeExceededException(int matched, int cap) : Exception(
+    $"The selection matched {matched} rows; one bulk delete takes at most {cap}.")
 {
     /// <summary>How many rows the selection matched.</summary>
-    public int Matched { get; }
+    public int Matched { get; } = matched;
 
     /// <summary>The largest size this delete will take.</summary>
-    public int Cap { get; }
+    public int Cap { get; } = cap;
 }
 
 /// <summary>
